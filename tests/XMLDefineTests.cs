@@ -1,0 +1,12 @@
+using Xunit;
+
+namespace Tests
+{
+    public class XMLDefineTests
+    {
+        [Fact]
+        public void Placeholder()
+        {
+        }
+    }
+}
