@@ -468,7 +468,7 @@ namespace Layer
     class OrientationConverter : LocalizationEnumConverter
     {
         public OrientationConverter(Type type)
-            : base(type, Layer.Properties.Resources.ResourceManager)
+            : base(type, global::Layer.Properties.Resources.ResourceManager)
         {
         }
         public override bool GetStandardValuesSupported(ITypeDescriptorContext context)

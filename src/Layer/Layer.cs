@@ -120,6 +120,7 @@ namespace Layer
             m_DrawCanvas.FreeSet.GetNodeParent += new FreeSendSet.GetNodeParentHandle(FreeSet_GetNodeParent);
 
             pd = new WorkFlowDefinition.ProcessDefinition(m_ywID, m_Operator);
+            if (WorkFlowDefinition.GlobalVars.m_FlowUrl == null) WorkFlowDefinition.GlobalVars.m_FlowUrl = global::Layer.Properties.Settings.Default.Layer_FlowService_FlowService;
             pd.RedrawShape += new WorkFlowDefinition.ProcessDefinition.RedrawShapeEventHandler(RedrawShape);
             pd.LoadShape += new WorkFlowDefinition.ProcessDefinition.LoadShapeEventHandler(pd_LoadShape);
             pd.TransitionListChanged += new WorkFlowDefinition.ProcessDefinition.TransitionListChangedEventHandler(pd_TransitionListChanged);
@@ -731,7 +732,7 @@ namespace Layer
                     {
                         cpObjLst.Add(this.pd.GraphElement[id]);
                     }
-                    Clipboard.SetDataObject(cpObjLst);
+                    Clipboard.SetDataObject(new DataObject(typeof(List<object>).FullName, cpObjLst));
                     break;
                 case "Paste":
                     PasteShape(m_CopyShapeList, false);
@@ -1122,10 +1123,62 @@ namespace Layer
 
         public void ImportFromVisio()
         {
+            openFileDialog1.DefaultExt = "vdx";
+            openFileDialog1.Filter = "Visio XML|*.vdx|All files|*.*";
+            if (openFileDialog1.ShowDialog() != DialogResult.OK)
+            {
+                return;
+            }
+            // 导入期间显示进度条
+            m_pbVisio.Maximum = 100;
+            m_pbVisio.Value = 1;
+            m_pbVisio.Visible = true;
+            m_pbVisio.BringToFront();
+            m_pbVisio.Refresh();
+            try
+            {
+                pd.ImportFromVisio(openFileDialog1.FileName);
+                m_TmpShapeTable.Clear();
+                m_MultiSelShapeList.Clear();
+                m_ClickGuid = Guid.Empty;
+                OnWorkFlowChanged(EventArgs.Empty);
+                OnSelectedShapeChanged(m_DrawCanvas, m_DrawCanvas.Name);
+            }
+            catch (Exception ex)
+            {
+                if (WorkFlowDefinition.ExceptionHandler.IsCritical(ex))
+                {
+                    throw;
+                }
+                WorkFlowDefinition.ExceptionHandler.ShowException(ex);
+            }
+            finally
+            {
+                m_pbVisio.Visible = false;
+            }
+            this.panel3.Invalidate();
         }
 
         public void ExportToVisio()
         {
+            saveFileDialog1.DefaultExt = "vdx";
+            saveFileDialog1.Filter = "Visio XML|*.vdx|All files|*.*";
+            if (saveFileDialog1.ShowDialog() != DialogResult.OK)
+            {
+                return;
+            }
+            try
+            {
+                pd.ExportToVisio(saveFileDialog1.FileName);
+            }
+            catch (Exception ex)
+            {
+                if (WorkFlowDefinition.ExceptionHandler.IsCritical(ex))
+                {
+                    throw;
+                }
+                WorkFlowDefinition.ExceptionHandler.ShowException(ex);
+            }
         }
 
         void dc_onCurPosChange(int cur)
@@ -1194,7 +1247,7 @@ namespace Layer
                 {
                     objLst.Add(this.pd.GraphElement[id]);
                 }
-                Clipboard.SetDataObject(objLst);
+                Clipboard.SetDataObject(new DataObject(typeof(List<object>).FullName, objLst));
                 return true;
             }
             else if (keyData == (Keys.V | Keys.Control))
@@ -1203,7 +1256,7 @@ namespace Layer
                 // Only a List<object> placed on the clipboard by this control's copy branch is
                 // accepted; any other clipboard content leaves the diagram untouched and the key
                 // is still reported as handled.
-                if (iData.GetDataPresent(typeof(List<Object>)))
+                if (iData != null && iData.GetDataPresent(typeof(List<Object>)))
                 {
                     List<object> objLst = (List<object>)iData.GetData(typeof(List<Object>));
                     // The undo snapshot is pushed before the clones are offset and pasted, so a
@@ -2774,7 +2827,7 @@ namespace Layer
             // The PasteShapeList argument is not used; pasting always reads the clipboard, the
             // same as Ctrl+V.
             IDataObject iData = Clipboard.GetDataObject();
-            if (iData.GetDataPresent(typeof(List<Object>)))
+            if (iData != null && iData.GetDataPresent(typeof(List<Object>)))
             {
                 List<object> objLst = (List<object>)iData.GetData(typeof(List<Object>));
                 pd.Push();
@@ -3446,7 +3499,7 @@ new float[]{0.0f, 0.0f, 0.0f, 0.0f, 1.0F}
                 }
             }
             IDataObject iData = Clipboard.GetDataObject();
-            if (iData.GetDataPresent(typeof(List<Object>)))
+            if (iData != null && iData.GetDataPresent(typeof(List<Object>)))
             {
                 List<object> objLst = (List<object>)iData.GetData(typeof(List<Object>));
                 // Paste is enabled only when the first clipboard item is a Shape; a copied list
