@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -55,12 +56,25 @@ namespace Designer
             file.DropDownItems.Add("另存为图片", null, delegate { m_Layer.SaveAsPicture(string.Empty); });
             file.DropDownItems.Add("测试", null, delegate { m_Layer.TestWorkFlow(); });
             menu.Items.Add(file);
+            ToolStripMenuItem service = new ToolStripMenuItem("流程服务");
+            service.DropDownItems.Add("打开", null, delegate { m_Layer.OpenWorkFlow(); });
+            service.DropDownItems.Add("保存", null, delegate { m_Layer.SaveWorkFlow(); });
+            service.DropDownItems.Add("发布", null, delegate { m_Layer.SubmitWorkFlow(); });
+            menu.Items.Add(service);
+
+            // 宿主的业务控件，供步骤的控件属性设置
+            Container business = new Container();
+            business.Add(new TextBox() { Name = "txtApplicant", Text = "申请人" });
+            business.Add(new TextBox() { Name = "txtAmount", Text = "金额" });
+            business.Add(new ComboBox() { Name = "cboDept", Text = "部门" });
+            m_Layer.YwComponentCollection = business.Components;
 
             Controls.Add(m_Layer);
             Controls.Add(m_Grid);
             Controls.Add(toolbox);
             Controls.Add(menu);
             MainMenuStrip = menu;
+            Load += delegate { m_Layer.ClearWorkFlow(); };
         }
 
         void Layer_SelectedShapeChanged(object sender, object selObj, string msg)

@@ -80,7 +80,7 @@ namespace WorkFlowDefinition
             frmSelectSteps dlg = SharpPad;
             dlg.Text = "自由流程设置";
             dlg.SetSteps(SelectableSteps(parentNode), oldNodes.Keys);
-            if (dlg.ShowDialog(provider) != DialogResult.OK)
+            if (dlg.ShowWith(provider) != DialogResult.OK)
                 return freeNodes;
 
             List<Node> result = new List<Node>();

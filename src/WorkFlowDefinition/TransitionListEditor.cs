@@ -37,7 +37,7 @@ namespace WorkFlowDefinition
             frmSelectSteps dlg = ProcessDefinition.SharpPad;
             dlg.Text = "转移列表";
             dlg.SetSteps(ProcessDefinition.SelectableSteps(node), oldIds);
-            if (dlg.ShowDialog(provider) != DialogResult.OK)
+            if (dlg.ShowWith(provider) != DialogResult.OK)
                 return value;
 
             List<Guid> newIds = new List<Guid>();

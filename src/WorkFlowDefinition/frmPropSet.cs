@@ -130,11 +130,16 @@ namespace WorkFlowDefinition
         }
 
         /// <summary>
-        /// 步骤类型，显示在标题上
+        /// 步骤类型，其模板名显示在标题上
         /// </summary>
         public NodeType StepType
         {
-            set { this.Text = "控件属性 - " + value.ToString(); }
+            set
+            {
+                string[,] cfg = ProcessDefinition.Config.NodeConfig;
+                int t = (int)value;
+                this.Text = "控件属性 - " + (t >= 0 && t < cfg.GetLength(0) ? cfg[t, 2] : value.ToString());
+            }
         }
 
         protected override void OnAccept()

@@ -86,7 +86,7 @@ namespace WorkFlowDefinition
         /// <summary>
         /// 显示窗体：有编辑器服务时通过服务显示
         /// </summary>
-        public DialogResult ShowDialog(IServiceProvider provider)
+        public DialogResult ShowWith(IServiceProvider provider)
         {
             System.Windows.Forms.Design.IWindowsFormsEditorService edSvc = null;
             if (provider != null)
