@@ -124,12 +124,16 @@ namespace Tests
         }
 
         [Fact]
-        public void StepWithSeveralNextStepsWaitsForChoice()
+        public void ChosenStepPassesJoinOfExclusivePaths()
         {
             Guid c = m_Wfm.CreateShape(3, 250, 150);
             Guid d = m_Wfm.CreateShape(3, 100, 300);
+            Guid x = m_Wfm.CreateShape(3, 400, 300);
             SetNextSteps(m_Start, c);
-            SetNextSteps(c, d, m_End);
+            SetNextSteps(c, d, x);
+            SetNextSteps(d, m_End);
+            SetNextSteps(x, m_End);
+            Assert.Contains(m_Pd.GraphNode.Values, n => n.StepType == NodeType.TargetMailed);
             WorkFlowInstance wi = new WorkFlowInstance(m_Pd);
 
             Assert.True(wi.Advance(m_Start, Guid.Empty));
@@ -139,8 +143,10 @@ namespace Tests
             Guid toD = wi.GetNextSteps(c).Single(kv => kv.Value.Contains(d)).Key;
             Assert.True(wi.Advance(c, toD));
             Assert.Equal(new[] { d }, wi.CurrentSteps);
-            Assert.Equal(new[] { m_Start, c, d }, wi.TakenSteps);
-            Assert.False(wi.IsCompleted);
+
+            Assert.True(wi.Advance(d, Guid.Empty));
+            Assert.True(wi.IsCompleted);
+            Assert.Equal(new[] { m_Start, c, d, m_End }, wi.TakenSteps);
         }
     }
 }

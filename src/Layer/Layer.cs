@@ -1146,16 +1146,14 @@ namespace Layer
             }
             catch (Exception ex)
             {
+                m_pbVisio.Visible = false;
                 if (WorkFlowDefinition.ExceptionHandler.IsCritical(ex))
                 {
                     throw;
                 }
                 WorkFlowDefinition.ExceptionHandler.ShowException(ex);
             }
-            finally
-            {
-                m_pbVisio.Visible = false;
-            }
+            m_pbVisio.Visible = false;
             this.panel3.Invalidate();
         }
 
@@ -1653,7 +1651,7 @@ namespace Layer
                 {
                     WorkFlowDefinition.RealNode rn = node as WorkFlowDefinition.RealNode;
                     if (rn != null && rn.StepType != WorkFlowDefinition.NodeType.Visual && rn.StepType != WorkFlowDefinition.NodeType.ExternalProcess &&
-                        rn.StepType != WorkFlowDefinition.NodeType.FreeSend)
+                        rn.StepType != WorkFlowDefinition.NodeType.FreeSend && (int)rn.StepType != 999)
                     {
                         nodeList.Add(node);
                     }

@@ -40,6 +40,7 @@ namespace WorkFlowDefinition
             int pageH = (int)(ph * VisioDpi);
 
             XmlDocument doc = new XmlDocument();
+            doc.AppendChild(doc.CreateXmlDeclaration("1.0", "utf-8", null));
             XmlElement page = VisioAppend(VisioAppend(VisioAppend(doc, "VisioDocument"), "Pages"), "Page");
             page.SetAttribute("ID", "0");
             page.SetAttribute("NameU", "Page-1");
@@ -264,7 +265,7 @@ namespace WorkFlowDefinition
                 // 线的起点接图形的输出端，终点接图形的输入端；未粘到连接点时取默认的下/上连接点
                 int port = cell == "BeginX" ? 0 : 1;
                 XmlAttribute toPart = c.Attributes["ToPart"];
-                int point = toPart == null ? 0 : int.Parse(toPart.Value) - 100;
+                int point = toPart == null ? -1 : int.Parse(toPart.Value) - 100;
                 if (point < 0 || point > 3)
                 {
                     point = 1 - port;
@@ -286,7 +287,7 @@ namespace WorkFlowDefinition
                 }
                 VisioProgress(1 + 89 * ++n / tables.Count);
             }
-            foreach (BaseShape bs in new List<BaseShape>(m_GraphElement.Values))
+            foreach (BaseShape bs in m_GraphElement.Values)
             {
                 if (bs is Shape)
                 {

@@ -131,6 +131,7 @@ namespace WorkFlowTest
             }
             m_CurrentSteps.Remove(stepID);
             Arrive(GetTarget(lineID), lineID);
+            ReleaseJoins();
             return true;
         }
 
@@ -161,7 +162,7 @@ namespace WorkFlowTest
         }
 
         /// <summary>
-        /// 实例沿连线到达节点：真实步骤成为当前步骤；分支走向全部输出；合并等齐全部输入后才继续
+        /// 实例沿连线到达节点：真实步骤成为当前步骤；分支走向全部输出；合并记下到达的输入，由 ReleaseJoins 放行
         /// </summary>
         private void Arrive(Guid nodeID, Guid lineID)
         {
@@ -189,16 +190,79 @@ namespace WorkFlowTest
                 {
                     m_JoinArrivals[nodeID].Add(lineID);
                 }
-                if (m_JoinArrivals[nodeID].Count < GetLines(nodeID, 1).Count)
-                {
-                    return;
-                }
-                m_JoinArrivals.Remove(nodeID);
+                return;
             }
-            foreach (Guid outLine in GetLines(nodeID, 0))
+            PassOn(nodeID);
+        }
+
+        /// <summary>
+        /// 从节点的全部输出连线继续
+        /// </summary>
+        private void PassOn(Guid nodeID)
+        {
+            foreach (Guid lineID in GetLines(nodeID, 0))
             {
-                Arrive(GetTarget(outLine), outLine);
+                Arrive(GetTarget(lineID), lineID);
             }
+        }
+
+        /// <summary>
+        /// 放行合并：实例已没有能再到达它的分支（并行分支都已到达；互斥的路只等走了的那条）
+        /// </summary>
+        private void ReleaseJoins()
+        {
+            Guid readyID;
+            do
+            {
+                readyID = Guid.Empty;
+                foreach (Guid joinID in m_JoinArrivals.Keys)
+                {
+                    if (!IsAwaited(joinID))
+                    {
+                        readyID = joinID;
+                        break;
+                    }
+                }
+                if (readyID != Guid.Empty)
+                {
+                    m_JoinArrivals.Remove(readyID);
+                    PassOn(readyID);
+                }
+            }
+            while (readyID != Guid.Empty);
+        }
+
+        /// <summary>
+        /// 实例的其他分支（当前步骤、别的等待中的合并）是否还能到达该合并
+        /// </summary>
+        private bool IsAwaited(Guid joinID)
+        {
+            List<Guid> visited = new List<Guid>(m_CurrentSteps);
+            foreach (Guid id in m_JoinArrivals.Keys)
+            {
+                if (id != joinID)
+                {
+                    visited.Add(id);
+                }
+            }
+            Queue<Guid> queue = new Queue<Guid>(visited);
+            while (queue.Count > 0)
+            {
+                foreach (Guid lineID in GetLines(queue.Dequeue(), 0))
+                {
+                    Guid target = GetTarget(lineID);
+                    if (target == joinID)
+                    {
+                        return true;
+                    }
+                    if (!visited.Contains(target))
+                    {
+                        visited.Add(target);
+                        queue.Enqueue(target);
+                    }
+                }
+            }
+            return false;
         }
         #endregion
 
