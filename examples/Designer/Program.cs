@@ -75,6 +75,7 @@ namespace Designer
             Controls.Add(menu);
             MainMenuStrip = menu;
             Load += delegate { m_Layer.ClearWorkFlow(); };
+            m_Layer.MouseDown += delegate { m_Layer.Focus(); };
         }
 
         void Layer_SelectedShapeChanged(object sender, object selObj, string msg)

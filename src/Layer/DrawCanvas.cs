@@ -432,7 +432,7 @@ namespace Layer
 
         private Size SizeFromRuler(Size sz)
         {
-            Point pt = this.PointFromRuler(new Point(sz.Width, sz.Height));
+            Point pt = this.PointToReal(this.PointFromRuler(new Point(sz.Width, sz.Height)));
             return new Size(pt.X, pt.Y);
         }
 

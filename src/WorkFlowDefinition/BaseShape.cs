@@ -112,7 +112,7 @@ namespace WorkFlowDefinition
 
         #region 外观（值改变时引发 PropertyValueChanged）
 
-        [Category("文本"), DisplayName("文本"), Description("图元上显示的文本。")]
+        [Category("文本"), DisplayName("文本内容"), Description("图元上显示的文本。")]
         public string Text
         {
             get { return m_Text; }
@@ -173,7 +173,7 @@ namespace WorkFlowDefinition
         /// 标尺上的位置（标尺单位×100）。用户修改时引发 PropertyValueChanged("DisplayLocation")；
         /// 程序设置前先把 IsLocChanged 置为 false。
         /// </summary>
-        [Category("位置"), DisplayName("位置"), Description("图元在标尺上的位置。")]
+        [Category("位置"), DisplayName("坐标"), Description("图元在标尺上的位置。")]
         public Point DisplayLocation
         {
             get { return m_DisplayLocation; }

@@ -1,0 +1,276 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using WorkFlowDefinition;
+using Xunit;
+
+// 控件测试共用 X11 修饰键表，流程服务地址是静态的：测试依次运行
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>
+    /// 编辑操作（删除与撤销、对齐、缩放与画布、标签、文件、修改标志）：经 Layer 控件的公开成员和它自己的处理程序
+    /// </summary>
+    public class LayerJobTests : IClassFixture<FlowServiceFixture>
+    {
+        readonly string m_FlowUrl;
+
+        public LayerJobTests(FlowServiceFixture service)
+        {
+            m_FlowUrl = GlobalVars.m_FlowUrl;
+        }
+
+        static BaseShape El(LayerTestHost h, Guid id)
+        {
+            return h.Pd.GraphElement[id];
+        }
+
+        static BaseShape Of(LayerTestHost h, NodeType t)
+        {
+            return El(h, h.Pd.GraphNode.Values.First(n => n.StepType == t).NodeID);
+        }
+
+        static Guid[] Joints(LayerTestHost h, Guid line)
+        {
+            return h.Pd.GraphRelation[line].GetLineJoints(line);
+        }
+
+        /// <summary>
+        /// 工具箱选模板后单击画布，返回新图元
+        /// </summary>
+        static BaseShape Draw(LayerTestHost h, int style, Point p)
+        {
+            h.Layer.DrawStyle = style;
+            h.Click(p);
+            object sel = h.Layer.SelectedObject;
+            return El(h, sel is Node ? ((Node)sel).NodeID : ((BaseShape)sel).NodeID);
+        }
+
+        /// <summary>
+        /// 从 from 画线，终点拖到 to 上
+        /// </summary>
+        static Line Connect(LayerTestHost h, BaseShape from, BaseShape to)
+        {
+            Line l = (Line)Draw(h, 0, Point.Add(from.Center, new Size(0, 5)));
+            h.Drag(l.EndPoint, new Point(to.Center.X, to.Location.Y + 5));
+            return (Line)El(h, l.NodeID);
+        }
+
+        static void Menu(LayerTestHost h, string tag)
+        {
+            ContextMenuStrip menu = (ContextMenuStrip)h.Get("contextMenuStrip1");
+            h.Call("contextMenuStrip1_ItemClicked", menu, new ToolStripItemClickedEventArgs(menu.Items.Cast<ToolStripItem>().First(i => (string)i.Tag == tag)));
+        }
+
+        /// <summary>
+        /// 画布上 r 内与画布背景色不同的像素数
+        /// </summary>
+        static int Ink(LayerTestHost h, Rectangle r)
+        {
+            Panel p = (Panel)h.Get("panel3");
+            using (Bitmap bmp = new Bitmap(p.Width, p.Height))
+            {
+                p.DrawToBitmap(bmp, new Rectangle(Point.Empty, p.Size));
+                int n = 0;
+                for (int x = r.Left; x < r.Right; x++)
+                {
+                    for (int y = r.Top; y < r.Bottom; y++)
+                    {
+                        n += bmp.GetPixel(x, y).ToArgb() == p.BackColor.ToArgb() ? 0 : 1;
+                    }
+                }
+                return n;
+            }
+        }
+
+        [Fact]
+        public void Delete_UndoAndRedo()
+        {
+            using (LayerTestHost h = new LayerTestHost())
+            {
+                BaseShape start = Of(h, NodeType.FreeSend);
+                BaseShape step = Draw(h, 4, new Point(60, 200));
+                Line l = Connect(h, start, step);
+                h.Click(step.Center);
+
+                Assert.True(h.Key(Keys.Delete));
+                Assert.False(h.Pd.GraphElement.ContainsKey(step.NodeID));
+                Assert.Equal(new[] { start.NodeID, Guid.Empty }, Joints(h, l.NodeID));
+                Assert.Empty(((RealNode)h.Pd.GraphNode[start.NodeID]).TransitionList.Nodes);
+
+                Assert.True(h.Key(Keys.Control | Keys.Z));
+                Assert.Equal(new[] { start.NodeID, step.NodeID }, Joints(h, l.NodeID));
+                Assert.Equal(1, El(h, step.NodeID).InCount);
+                Assert.Equal(step.Location, El(h, step.NodeID).Location);
+
+                Menu(h, "Redo");
+                Assert.False(h.Pd.GraphElement.ContainsKey(step.NodeID));
+                Assert.Equal(0, El(h, l.NodeID).OutCount);
+            }
+        }
+
+        [Fact]
+        public void AlignAndDistribute_FromTheContextMenu()
+        {
+            using (LayerTestHost h = new LayerTestHost())
+            {
+                Guid a = Draw(h, 4, new Point(60, 200)).NodeID, b = Draw(h, 5, new Point(260, 260)).NodeID, c = Draw(h, 6, new Point(160, 420)).NodeID;
+                h.Click(El(h, a).Center);
+                h.Click(El(h, b).Center, Keys.Control);
+                h.Click(El(h, c).Center, Keys.Control);
+
+                ContextMenuStrip menu = (ContextMenuStrip)h.Get("contextMenuStrip1");
+                h.Down(El(h, c).Center, MouseButtons.Right);
+                h.Up(El(h, c).Center, MouseButtons.Right);
+                bool enabled = menu.Items["CenteredHorizontalMenuItem"].Enabled && ((ToolStripMenuItem)menu.Items["VerticalDistantMenuItem"]).DropDownItems["VerticalEquidistantMenuItem"].Enabled;
+                menu.Close();
+                Assert.True(enabled);
+
+                Menu(h, "Horizontal");
+                Assert.Equal(new[] { El(h, a).Center.X, El(h, a).Center.X }, new[] { El(h, b).Center.X, El(h, c).Center.X });
+                h.Call("VerticalEquidistantMenuItem_Click", menu, EventArgs.Empty);
+                Assert.Equal(El(h, c).Center.Y - El(h, b).Center.Y, El(h, b).Center.Y - El(h, a).Center.Y);
+                Assert.Equal(3, h.Layer.WorkFlowElements.OfType<Node>().Count(n => n.DisplayLocation.X == h.Pd.GraphNode[a].DisplayLocation.X));
+            }
+        }
+
+        [Fact]
+        public void Zoom_CanvasProperties_AndLineCrossings()
+        {
+            using (LayerTestHost h = new LayerTestHost())
+            {
+                object shown = null;
+                h.Layer.SelectedShapeChanged += (s, o, m) => shown = o;
+                h.Click(new Point(10, 300));
+                global::Layer.DrawCanvas dc = Assert.IsType<global::Layer.DrawCanvas>(shown);
+                Panel p3 = (Panel)h.Get("panel3");
+                ToolStripComboBox zoom = (ToolStripComboBox)h.Get("ZoomComboBox");
+
+                // 缩放：画布按比例放大，鼠标按比例命中
+                zoom.SelectedIndex = zoom.Items.IndexOf("150%");
+                Assert.Equal(1.5f, dc.Scale);
+                Assert.Equal(dc.Width * 3 / 2, p3.Width);
+                BaseShape end = Of(h, NodeType.Completed);
+                h.Click(new Point(end.Center.X * 3 / 2, end.Center.Y * 3 / 2));
+                Assert.Same(h.Pd.GraphNode[end.NodeID], h.Layer.SelectedObject);
+
+                // 标尺单位的尺寸与缩放无关
+                dc.RulerSize = new Size(2000, 1500);
+                Size zoomed = dc.Size;
+                zoom.SelectedIndex = zoom.Items.IndexOf("100%");
+                dc.RulerSize = new Size(2000, 1500);
+                Assert.InRange(zoomed.Width - dc.Size.Width, -1, 1);
+                Assert.InRange(zoomed.Height - dc.Size.Height, -1, 1);
+                Assert.Equal(dc.Size, p3.Size);
+
+                dc.BackColor = Color.LightYellow;
+                Assert.Equal(Color.LightYellow, p3.BackColor);
+                Size size = dc.Size;
+                dc.Orientation = Orientation.Horizontal;
+                Assert.Equal(new Size(size.Height, size.Width), p3.Size);
+
+                // 后画的线在交叉处跨越：交点右侧的线段断开
+                Draw(h, 0, new Point(100, 150));
+                Line cross = (Line)Draw(h, 0, new Point(60, 170));
+                h.Drag(cross.EndPoint, new Point(160, 170));
+                Rectangle gap = new Rectangle(102, 168, 2, 5);
+                Assert.Equal(0, Ink(h, gap));
+                dc.IsLineCross = false;
+                Assert.NotEqual(0, Ink(h, gap));
+            }
+        }
+
+        [Fact]
+        public void LabelDrag_MovesTheLineText()
+        {
+            using (LayerTestHost h = new LayerTestHost())
+            {
+                Line l = (Line)Draw(h, 0, new Point(100, 150));
+                l.Text = "条件";
+                Point t = l.TextLocation, p = Point.Add(t, new Size(3, 3));
+
+                h.Down(p);
+                h.Move(Point.Add(p, new Size(20, 30)));
+                h.Move(Point.Add(p, new Size(40, 60)));
+                h.Up(Point.Add(p, new Size(40, 60)));
+
+                Assert.Equal(Point.Add(t, new Size(40, 60)), ((Line)El(h, l.NodeID)).TextLocation);
+                Assert.Equal(new Point(100, 150), ((Line)El(h, l.NodeID)).BeginPoint);
+            }
+        }
+
+        [Fact]
+        public void SaveAndOpenFile_SaveAsPicture()
+        {
+            using (LayerTestHost h = new LayerTestHost())
+            {
+                string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml"), pic = Path.ChangeExtension(file, ".bmp");
+                BaseShape start = Of(h, NodeType.FreeSend);
+                BaseShape step = Draw(h, 4, new Point(60, 200));
+                Line l = Connect(h, start, step);
+                ((Line)El(h, l.NodeID)).TextLocation = new Point(200, 120);
+                global::Layer.DrawCanvas dc = (global::Layer.DrawCanvas)h.Get("m_DrawCanvas");
+                dc.BackColor = Color.LightYellow;
+                Guid[] ids = h.Pd.GraphElement.Keys.ToArray();
+                try
+                {
+                    Assert.True(h.Layer.SaveWorkFlow(file));
+                    h.Layer.SaveAsPicture(pic);
+                    dc.BackColor = Color.White;
+                    h.Layer.ClearWorkFlow();
+                    Assert.Equal(2, h.Pd.GraphElement.Count);
+
+                    Assert.True(h.Layer.OpenWorkFlow(file));
+                    Assert.Equal(ids, h.Pd.GraphElement.Keys.ToArray());
+                    Assert.Equal(step.Location, El(h, step.NodeID).Location);
+                    Assert.Equal(new[] { start.NodeID, step.NodeID }, Joints(h, l.NodeID));
+                    Assert.Equal(new[] { 1, 1 }, new[] { El(h, start.NodeID).OutCount, El(h, step.NodeID).InCount });
+                    Assert.Equal(new Point(200, 120), ((Line)El(h, l.NodeID)).TextLocation);
+                    Assert.Equal(NodeType.Task, h.Pd.GraphNode[step.NodeID].StepType);
+                    Assert.Equal(Color.LightYellow.ToArgb(), dc.BackColor.ToArgb());
+
+                    using (Bitmap bmp = new Bitmap(pic))
+                    {
+                        Assert.Equal(((Panel)h.Get("panel3")).Size, bmp.Size);
+                        Assert.Equal(Color.LightYellow.ToArgb(), bmp.GetPixel(5, 5).ToArgb());
+                        Assert.NotEqual(Color.LightYellow.ToArgb(), bmp.GetPixel(step.Center.X - 30, step.Center.Y).ToArgb());
+                    }
+                }
+                finally
+                {
+                    File.Delete(file);
+                    File.Delete(pic);
+                }
+            }
+        }
+
+        [Fact]
+        public void IsChanged_AndReadOnly()
+        {
+            using (LayerTestHost h = new LayerTestHost())
+            {
+                h.Layer.Url = m_FlowUrl;
+                h.Layer.ywID = Guid.NewGuid();
+                Assert.True(h.Layer.IsChanged);
+                Assert.True(h.Layer.SaveWorkFlow());
+                Assert.False(h.Layer.IsChanged);
+
+                Draw(h, 4, new Point(60, 200));
+                Assert.True(h.Layer.IsChanged);
+                Assert.True(h.Key(Keys.Control | Keys.Z));
+                Assert.False(h.Layer.IsChanged);
+                ((global::Layer.DrawCanvas)h.Get("m_DrawCanvas")).BackColor = Color.Red;
+                Assert.True(h.Layer.IsChanged);
+
+                Panel p3 = (Panel)h.Get("panel3");
+                h.Layer.ReadOnly = true;
+                Assert.False(p3.Enabled);
+                h.Layer.ReadOnly = false;
+                Assert.True(p3.Enabled);
+            }
+        }
+    }
+}
