@@ -23,40 +23,9 @@ namespace Tests
             m_FlowUrl = GlobalVars.m_FlowUrl;
         }
 
-        static BaseShape El(LayerTestHost h, Guid id)
-        {
-            return h.Pd.GraphElement[id];
-        }
-
-        static BaseShape Of(LayerTestHost h, NodeType t)
-        {
-            return El(h, h.Pd.GraphNode.Values.First(n => n.StepType == t).NodeID);
-        }
-
         static Guid[] Joints(LayerTestHost h, Guid line)
         {
             return h.Pd.GraphRelation[line].GetLineJoints(line);
-        }
-
-        /// <summary>
-        /// 工具箱选模板后单击画布，返回新图元
-        /// </summary>
-        static BaseShape Draw(LayerTestHost h, int style, Point p)
-        {
-            h.Layer.DrawStyle = style;
-            h.Click(p);
-            object sel = h.Layer.SelectedObject;
-            return El(h, sel is Node ? ((Node)sel).NodeID : ((BaseShape)sel).NodeID);
-        }
-
-        /// <summary>
-        /// 从 from 画线，终点拖到 to 上
-        /// </summary>
-        static Line Connect(LayerTestHost h, BaseShape from, BaseShape to)
-        {
-            Line l = (Line)Draw(h, 0, Point.Add(from.Center, new Size(0, 5)));
-            h.Drag(l.EndPoint, new Point(to.Center.X, to.Location.Y + 5));
-            return (Line)El(h, l.NodeID);
         }
 
         static void Menu(LayerTestHost h, string tag)
@@ -91,9 +60,9 @@ namespace Tests
         {
             using (LayerTestHost h = new LayerTestHost())
             {
-                BaseShape start = Of(h, NodeType.FreeSend);
-                BaseShape step = Draw(h, 4, new Point(60, 200));
-                Line l = Connect(h, start, step);
+                BaseShape start = h.Of(NodeType.FreeSend);
+                BaseShape step = h.Draw(4, new Point(60, 200));
+                Line l = h.Connect(start, step);
                 h.Click(step.Center);
 
                 Assert.True(h.Key(Keys.Delete));
@@ -103,12 +72,12 @@ namespace Tests
 
                 Assert.True(h.Key(Keys.Control | Keys.Z));
                 Assert.Equal(new[] { start.NodeID, step.NodeID }, Joints(h, l.NodeID));
-                Assert.Equal(1, El(h, step.NodeID).InCount);
-                Assert.Equal(step.Location, El(h, step.NodeID).Location);
+                Assert.Equal(1, h.El(step.NodeID).InCount);
+                Assert.Equal(step.Location, h.El(step.NodeID).Location);
 
                 Menu(h, "Redo");
                 Assert.False(h.Pd.GraphElement.ContainsKey(step.NodeID));
-                Assert.Equal(0, El(h, l.NodeID).OutCount);
+                Assert.Equal(0, h.El(l.NodeID).OutCount);
             }
         }
 
@@ -117,22 +86,22 @@ namespace Tests
         {
             using (LayerTestHost h = new LayerTestHost())
             {
-                Guid a = Draw(h, 4, new Point(60, 200)).NodeID, b = Draw(h, 5, new Point(260, 260)).NodeID, c = Draw(h, 6, new Point(160, 420)).NodeID;
-                h.Click(El(h, a).Center);
-                h.Click(El(h, b).Center, Keys.Control);
-                h.Click(El(h, c).Center, Keys.Control);
+                Guid a = h.Draw(4, new Point(60, 200)).NodeID, b = h.Draw(5, new Point(260, 260)).NodeID, c = h.Draw(6, new Point(160, 420)).NodeID;
+                h.Click(h.El(a).Center);
+                h.Click(h.El(b).Center, Keys.Control);
+                h.Click(h.El(c).Center, Keys.Control);
 
                 ContextMenuStrip menu = (ContextMenuStrip)h.Get("contextMenuStrip1");
-                h.Down(El(h, c).Center, MouseButtons.Right);
-                h.Up(El(h, c).Center, MouseButtons.Right);
+                h.Down(h.El(c).Center, MouseButtons.Right);
+                h.Up(h.El(c).Center, MouseButtons.Right);
                 bool enabled = menu.Items["CenteredHorizontalMenuItem"].Enabled && ((ToolStripMenuItem)menu.Items["VerticalDistantMenuItem"]).DropDownItems["VerticalEquidistantMenuItem"].Enabled;
                 menu.Close();
                 Assert.True(enabled);
 
                 Menu(h, "Horizontal");
-                Assert.Equal(new[] { El(h, a).Center.X, El(h, a).Center.X }, new[] { El(h, b).Center.X, El(h, c).Center.X });
+                Assert.Equal(new[] { h.El(a).Center.X, h.El(a).Center.X }, new[] { h.El(b).Center.X, h.El(c).Center.X });
                 h.Call("VerticalEquidistantMenuItem_Click", menu, EventArgs.Empty);
-                Assert.Equal(El(h, c).Center.Y - El(h, b).Center.Y, El(h, b).Center.Y - El(h, a).Center.Y);
+                Assert.Equal(h.El(c).Center.Y - h.El(b).Center.Y, h.El(b).Center.Y - h.El(a).Center.Y);
                 Assert.Equal(3, h.Layer.WorkFlowElements.OfType<Node>().Count(n => n.DisplayLocation.X == h.Pd.GraphNode[a].DisplayLocation.X));
             }
         }
@@ -153,7 +122,7 @@ namespace Tests
                 zoom.SelectedIndex = zoom.Items.IndexOf("150%");
                 Assert.Equal(1.5f, dc.Scale);
                 Assert.Equal(dc.Width * 3 / 2, p3.Width);
-                BaseShape end = Of(h, NodeType.Completed);
+                BaseShape end = h.Of(NodeType.Completed);
                 h.Click(new Point(end.Center.X * 3 / 2, end.Center.Y * 3 / 2));
                 Assert.Same(h.Pd.GraphNode[end.NodeID], h.Layer.SelectedObject);
 
@@ -173,8 +142,8 @@ namespace Tests
                 Assert.Equal(new Size(size.Height, size.Width), p3.Size);
 
                 // 后画的线在交叉处跨越：交点右侧的线段断开
-                Draw(h, 0, new Point(100, 150));
-                Line cross = (Line)Draw(h, 0, new Point(60, 170));
+                h.Draw(0, new Point(100, 150));
+                Line cross = (Line)h.Draw(0, new Point(60, 170));
                 h.Drag(cross.EndPoint, new Point(160, 170));
                 Rectangle gap = new Rectangle(102, 168, 2, 5);
                 Assert.Equal(0, Ink(h, gap));
@@ -188,7 +157,7 @@ namespace Tests
         {
             using (LayerTestHost h = new LayerTestHost())
             {
-                Line l = (Line)Draw(h, 0, new Point(100, 150));
+                Line l = (Line)h.Draw(0, new Point(100, 150));
                 l.Text = "条件";
                 Point t = l.TextLocation, p = Point.Add(t, new Size(3, 3));
 
@@ -197,8 +166,8 @@ namespace Tests
                 h.Move(Point.Add(p, new Size(40, 60)));
                 h.Up(Point.Add(p, new Size(40, 60)));
 
-                Assert.Equal(Point.Add(t, new Size(40, 60)), ((Line)El(h, l.NodeID)).TextLocation);
-                Assert.Equal(new Point(100, 150), ((Line)El(h, l.NodeID)).BeginPoint);
+                Assert.Equal(Point.Add(t, new Size(40, 60)), ((Line)h.El(l.NodeID)).TextLocation);
+                Assert.Equal(new Point(100, 150), ((Line)h.El(l.NodeID)).BeginPoint);
             }
         }
 
@@ -208,10 +177,10 @@ namespace Tests
             using (LayerTestHost h = new LayerTestHost())
             {
                 string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml"), pic = Path.ChangeExtension(file, ".bmp");
-                BaseShape start = Of(h, NodeType.FreeSend);
-                BaseShape step = Draw(h, 4, new Point(60, 200));
-                Line l = Connect(h, start, step);
-                ((Line)El(h, l.NodeID)).TextLocation = new Point(200, 120);
+                BaseShape start = h.Of(NodeType.FreeSend);
+                BaseShape step = h.Draw(4, new Point(60, 200));
+                Line l = h.Connect(start, step);
+                ((Line)h.El(l.NodeID)).TextLocation = new Point(200, 120);
                 global::Layer.DrawCanvas dc = (global::Layer.DrawCanvas)h.Get("m_DrawCanvas");
                 dc.BackColor = Color.LightYellow;
                 Guid[] ids = h.Pd.GraphElement.Keys.ToArray();
@@ -225,10 +194,10 @@ namespace Tests
 
                     Assert.True(h.Layer.OpenWorkFlow(file));
                     Assert.Equal(ids, h.Pd.GraphElement.Keys.ToArray());
-                    Assert.Equal(step.Location, El(h, step.NodeID).Location);
+                    Assert.Equal(step.Location, h.El(step.NodeID).Location);
                     Assert.Equal(new[] { start.NodeID, step.NodeID }, Joints(h, l.NodeID));
-                    Assert.Equal(new[] { 1, 1 }, new[] { El(h, start.NodeID).OutCount, El(h, step.NodeID).InCount });
-                    Assert.Equal(new Point(200, 120), ((Line)El(h, l.NodeID)).TextLocation);
+                    Assert.Equal(new[] { 1, 1 }, new[] { h.El(start.NodeID).OutCount, h.El(step.NodeID).InCount });
+                    Assert.Equal(new Point(200, 120), ((Line)h.El(l.NodeID)).TextLocation);
                     Assert.Equal(NodeType.Task, h.Pd.GraphNode[step.NodeID].StepType);
                     Assert.Equal(Color.LightYellow.ToArgb(), dc.BackColor.ToArgb());
 
@@ -258,7 +227,7 @@ namespace Tests
                 Assert.True(h.Layer.SaveWorkFlow());
                 Assert.False(h.Layer.IsChanged);
 
-                Draw(h, 4, new Point(60, 200));
+                h.Draw(4, new Point(60, 200));
                 Assert.True(h.Layer.IsChanged);
                 Assert.True(h.Key(Keys.Control | Keys.Z));
                 Assert.False(h.Layer.IsChanged);

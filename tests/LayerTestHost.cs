@@ -34,6 +34,50 @@ namespace Tests
         }
 
         /// <summary>
+        /// 图元
+        /// </summary>
+        public WorkFlowDefinition.BaseShape El(Guid id)
+        {
+            return Pd.GraphElement[id];
+        }
+
+        /// <summary>
+        /// 某类步骤的图元
+        /// </summary>
+        public WorkFlowDefinition.BaseShape Of(WorkFlowDefinition.NodeType t)
+        {
+            foreach (WorkFlowDefinition.Node n in Pd.GraphNode.Values)
+            {
+                if (n.StepType == t)
+                {
+                    return El(n.NodeID);
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// 工具箱选模板（DrawStyle）后单击画布，返回新图元
+        /// </summary>
+        public WorkFlowDefinition.BaseShape Draw(int style, Point p)
+        {
+            Layer.DrawStyle = style;
+            Click(p);
+            object sel = Layer.SelectedObject;
+            return El(sel is WorkFlowDefinition.Node ? ((WorkFlowDefinition.Node)sel).NodeID : ((WorkFlowDefinition.BaseShape)sel).NodeID);
+        }
+
+        /// <summary>
+        /// 在 from 上画一条线，再把它的终点拖到 to 上
+        /// </summary>
+        public WorkFlowDefinition.Line Connect(WorkFlowDefinition.BaseShape from, WorkFlowDefinition.BaseShape to)
+        {
+            WorkFlowDefinition.Line l = (WorkFlowDefinition.Line)Draw(0, Point.Add(from.Center, new Size(0, 5)));
+            Drag(l.EndPoint, new Point(to.Center.X, to.Location.Y + 5));
+            return (WorkFlowDefinition.Line)El(l.NodeID);
+        }
+
+        /// <summary>
         /// 控件的私有字段
         /// </summary>
         public object Get(string field)

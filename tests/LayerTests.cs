@@ -17,43 +17,12 @@ namespace Tests
             return s.Center;
         }
 
-        static BaseShape El(LayerTestHost h, Guid id)
-        {
-            return h.Pd.GraphElement[id];
-        }
-
-        static BaseShape Of(LayerTestHost h, NodeType t)
-        {
-            return El(h, h.Pd.GraphNode.Values.First(n => n.StepType == t).NodeID);
-        }
-
-        /// <summary>
-        /// 工具箱选模板（DrawStyle）后单击画布，返回新图元
-        /// </summary>
-        static BaseShape Draw(LayerTestHost h, int style, Point p)
-        {
-            h.Layer.DrawStyle = style;
-            h.Click(p);
-            object sel = h.Layer.SelectedObject;
-            return El(h, sel is Node ? ((Node)sel).NodeID : ((BaseShape)sel).NodeID);
-        }
-
-        /// <summary>
-        /// 在 from 上画一条线，再把它的终点拖到 to 上
-        /// </summary>
-        static Line Connect(LayerTestHost h, BaseShape from, BaseShape to)
-        {
-            Line l = (Line)Draw(h, 0, Point.Add(Mid(from), new Size(0, 5)));
-            h.Drag(l.EndPoint, new Point(Mid(to).X, to.Location.Y + 5));
-            return (Line)El(h, l.NodeID);
-        }
-
         [Fact]
         public void NewFlow_ShowsStartAndEnd()
         {
             using (LayerTestHost h = new LayerTestHost())
             {
-                Draw(h, 4, new Point(50, 200));
+                h.Draw(4, new Point(50, 200));
                 h.Layer.ClearWorkFlow();
 
                 Assert.Equal(new[] { NodeType.FreeSend, NodeType.Completed }, h.Layer.WorkFlowElements.OfType<Node>().Select(n => n.StepType).ToArray());
@@ -61,7 +30,7 @@ namespace Tests
                 using (Bitmap bmp = new Bitmap(p.Width, p.Height))
                 {
                     p.DrawToBitmap(bmp, new Rectangle(Point.Empty, p.Size));
-                    Assert.NotEqual(Color.White.ToArgb(), bmp.GetPixel(Mid(Of(h, NodeType.Completed)).X, Mid(Of(h, NodeType.Completed)).Y).ToArgb());
+                    Assert.NotEqual(Color.White.ToArgb(), bmp.GetPixel(Mid(h.Of(NodeType.Completed)).X, Mid(h.Of(NodeType.Completed)).Y).ToArgb());
                 }
             }
         }
@@ -74,7 +43,7 @@ namespace Tests
                 for (int s = 1; s <= 15; s++)
                 {
                     Point p = new Point(20 + s % 4 * 140, 500 + s / 4 * 90);
-                    BaseShape b = Draw(h, s, p);
+                    BaseShape b = h.Draw(s, p);
                     Assert.Equal((NodeType)(s - 1), h.Pd.GraphNode[b.NodeID].StepType);
                     Assert.Equal(p, b.Location);
                     Assert.Equal(-1, h.Layer.DrawStyle);
@@ -82,8 +51,8 @@ namespace Tests
                 // 分支、合并各带三条线
                 Assert.Equal(2 + 15 + 6, h.Pd.GraphElement.Count);
 
-                BaseShape start = Of(h, NodeType.FreeSend);
-                Line l = (Line)Draw(h, 0, Point.Add(Mid(start), new Size(0, 5)));
+                BaseShape start = h.Of(NodeType.FreeSend);
+                Line l = (Line)h.Draw(0, Point.Add(Mid(start), new Size(0, 5)));
                 Assert.Equal(start.ConnectPoints[1], l.BeginPoint);
                 Assert.Equal(start.NodeID, h.Pd.GraphRelation[l.NodeID].GetLineJoints(l.NodeID)[0]);
                 Assert.Equal(1, start.OutCount);
@@ -97,7 +66,7 @@ namespace Tests
             {
                 object last = null;
                 h.Layer.SelectedShapeChanged += (s, o, m) => last = o;
-                BaseShape start = Of(h, NodeType.FreeSend), end = Of(h, NodeType.Completed);
+                BaseShape start = h.Of(NodeType.FreeSend), end = h.Of(NodeType.Completed);
                 Node ns = h.Pd.GraphNode[start.NodeID], ne = h.Pd.GraphNode[end.NodeID];
 
                 h.Click(Mid(start));
@@ -123,16 +92,16 @@ namespace Tests
         {
             using (LayerTestHost h = new LayerTestHost())
             {
-                BaseShape start = Of(h, NodeType.FreeSend);
-                BaseShape step = Draw(h, 4, new Point(60, 200));
-                Line l = Connect(h, start, step);
+                BaseShape start = h.Of(NodeType.FreeSend);
+                BaseShape step = h.Draw(4, new Point(60, 200));
+                Line l = h.Connect(start, step);
                 Point b = l.BeginPoint, e = l.EndPoint, loc = step.Location;
 
                 h.Click(Mid(step));
                 h.Drag(Mid(step), Point.Add(Mid(step), new Size(40, 30)));
 
-                step = El(h, step.NodeID);
-                l = (Line)El(h, l.NodeID);
+                step = h.El(step.NodeID);
+                l = (Line)h.El(l.NodeID);
                 Assert.Equal(Point.Add(loc, new Size(40, 30)), step.Location);
                 Assert.Equal(b, l.BeginPoint);
                 Assert.Equal(Point.Add(e, new Size(40, 30)), l.EndPoint);
@@ -144,13 +113,13 @@ namespace Tests
         {
             using (LayerTestHost h = new LayerTestHost())
             {
-                BaseShape start = Of(h, NodeType.FreeSend);
-                BaseShape step = Draw(h, 4, new Point(60, 200));
-                Line l = Connect(h, start, step);
+                BaseShape start = h.Of(NodeType.FreeSend);
+                BaseShape step = h.Draw(4, new Point(60, 200));
+                Line l = h.Connect(start, step);
 
                 Assert.Equal(step.ConnectPoints[0], l.EndPoint);
                 Assert.Equal(new[] { start.NodeID, step.NodeID }, h.Pd.GraphRelation[l.NodeID].GetLineJoints(l.NodeID));
-                Assert.Equal(1, El(h, step.NodeID).InCount);
+                Assert.Equal(1, h.El(step.NodeID).InCount);
                 Assert.Equal(step.NodeID.ToString(), ((RealNode)h.Pd.GraphNode[start.NodeID]).TransitionList.Nodes.Single().Name);
             }
         }
@@ -160,23 +129,23 @@ namespace Tests
         {
             using (LayerTestHost h = new LayerTestHost())
             {
-                BaseShape start = Of(h, NodeType.FreeSend);
-                BaseShape step = Draw(h, 4, new Point(60, 200));
-                Line l = Connect(h, start, step);
+                BaseShape start = h.Of(NodeType.FreeSend);
+                BaseShape step = h.Draw(4, new Point(60, 200));
+                Line l = h.Connect(start, step);
                 Point b = l.BeginPoint, e = l.EndPoint;
                 Point m = new Point((b.X + e.X) / 2, (b.Y + e.Y) / 2);
 
                 // 拖两端已连接的线身：折出拐点，再拖拐点
                 h.Drag(m, new Point(m.X + 60, m.Y));
                 h.Drag(new Point(m.X + 60, m.Y), new Point(m.X + 60, m.Y + 20));
-                l = (Line)El(h, l.NodeID);
+                l = (Line)h.El(l.NodeID);
                 Assert.Equal(new[] { b, new Point(m.X + 60, m.Y + 20), e }, l.Points);
 
                 h.Click(Mid(step));
                 Point loc = step.Location;
                 Assert.True(h.Key(Keys.Control | Keys.Right));
                 Assert.True(h.Key(Keys.Control | Keys.Down));
-                Assert.Equal(new Point(loc.X + 1, loc.Y + 1), El(h, step.NodeID).Location);
+                Assert.Equal(new Point(loc.X + 1, loc.Y + 1), h.El(step.NodeID).Location);
             }
         }
 
@@ -185,7 +154,7 @@ namespace Tests
         {
             using (LayerTestHost h = new LayerTestHost())
             {
-                BaseShape step = Draw(h, 4, new Point(60, 200));
+                BaseShape step = h.Draw(4, new Point(60, 200));
                 ContextMenuStrip menu = (ContextMenuStrip)h.Get("contextMenuStrip1");
                 Func<string, ToolStripItemClickedEventArgs> item = tag => new ToolStripItemClickedEventArgs(menu.Items.Cast<ToolStripItem>().First(i => (string)i.Tag == tag));
 
@@ -196,16 +165,16 @@ namespace Tests
                 Assert.True(h.Key(Keys.Control | Keys.V));
                 Node c2 = (Node)h.Layer.SelectedObject;
 
-                Assert.Equal(Point.Add(step.Location, new Size(10, 10)), El(h, c1.NodeID).Location);
-                Assert.Equal(Point.Add(step.Location, new Size(20, 20)), El(h, c2.NodeID).Location);
+                Assert.Equal(Point.Add(step.Location, new Size(10, 10)), h.El(c1.NodeID).Location);
+                Assert.Equal(Point.Add(step.Location, new Size(20, 20)), h.El(c2.NodeID).Location);
                 Assert.Equal(NodeType.Task, c2.StepType);
                 Assert.Equal(3, new[] { step.Name, c1.Name, c2.Name }.Distinct().Count());
 
                 Point p = Point.Add(step.Location, new Size(5, 5));
                 h.Click(p);
                 h.Drag(p, new Point(p.X + 300, p.Y), Keys.Control);
-                BaseShape c3 = El(h, ((Node)h.Layer.SelectedObject).NodeID);
-                Assert.Equal(step.Location, El(h, step.NodeID).Location);
+                BaseShape c3 = h.El(((Node)h.Layer.SelectedObject).NodeID);
+                Assert.Equal(step.Location, h.El(step.NodeID).Location);
                 Assert.NotEqual(step.NodeID, c3.NodeID);
                 Assert.Equal(new Point(step.Location.X + 300, step.Location.Y), c3.Location);
                 Assert.Equal(2 + 4, h.Pd.GraphNode.Count);
