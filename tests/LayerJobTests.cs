@@ -1,7 +1,10 @@
 using System;
+using System.ComponentModel;
+using System.Data;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using WorkFlowDefinition;
 using Xunit;
@@ -239,6 +242,131 @@ namespace Tests
                 Assert.False(p3.Enabled);
                 h.Layer.ReadOnly = false;
                 Assert.True(p3.Enabled);
+            }
+        }
+
+        [Fact]
+        public void OpeningAFileThatIsNotAFlow_KeepsTheFlowSelectionAndUndo()
+        {
+            using (LayerTestHost h = new LayerTestHost())
+            {
+                string file = Path.GetTempFileName();
+                File.WriteAllText(file, "not a flow");
+                BaseShape step = h.Draw(4, new Point(60, 200));
+                Guid[] ids = h.Pd.GraphElement.Keys.ToArray();
+                bool told = false;
+                LayerTestHost.Answer(f => { told = true; return DialogResult.OK; });
+                try
+                {
+                    Assert.False(h.Layer.OpenWorkFlow(file));
+                }
+                finally
+                {
+                    File.Delete(file);
+                }
+                Assert.True(told);
+                Assert.Equal(ids, h.Pd.GraphElement.Keys.ToArray());
+                Assert.Same(h.Pd.GraphNode[step.NodeID], h.Layer.SelectedObject);
+                Assert.False(h.Pd.IsStackEmpty(StackType.Undo));
+            }
+        }
+
+        [Fact]
+        public void HistoryPanel_RisesFromTheControlsOwnBottomEdge()
+        {
+            using (LayerTestHost h = new LayerTestHost())
+            {
+                // 宿主把控件放在菜单之下、工具箱右侧
+                h.Layer.Dock = DockStyle.None;
+                h.Layer.SetBounds(96, 28, 700, 500);
+                h.Layer.Url = m_FlowUrl;
+                h.Layer.ywID = Guid.NewGuid();
+                h.Pd.Submit();
+                h.Pd.Submit();
+
+                ((ToolStripMenuItem)h.Get("HistoryGrid")).PerformClick();
+                Size client = h.Layer.ClientSize;
+                Assert.Equal(new Rectangle(0, client.Height - 100, client.Width, 100), ((Panel)h.Get("panel5")).Bounds);
+                Assert.Equal(2, ((ListView)h.Get("listView1")).Items.Count);
+            }
+        }
+
+        /// <summary>
+        /// 单击步骤，在宿主的属性表中展开填充色并选一种颜色（属性表项自己的 SetValue，与用户选色相同）
+        /// </summary>
+        static void SetFill(LayerTestHost h, PropertyGrid grid, Guid step, string name, Color c)
+        {
+            h.Click(h.El(step).Center);
+            GridItem root = grid.SelectedGridItem;
+            while (root.Parent != null)
+            {
+                root = root.Parent;
+            }
+            GridItem fill = root.GridItems.Cast<GridItem>().SelectMany(cat => cat.GridItems.Cast<GridItem>()).First(i => i.PropertyDescriptor.Name == "GraphColor");
+            fill.Expanded = true;
+            GridItem item = fill.GridItems.Cast<GridItem>().First(i => i.PropertyDescriptor.Name == name);
+            Type[] args = { typeof(object), typeof(string).MakeByRefType() };
+            item.GetType().GetMethod("SetValue", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, args, null).Invoke(item, new object[] { c, null });
+        }
+
+        [Fact]
+        public void FillColorSetInTheGrid_ReachesTheStepOfAnOpenedFlow_AndAfterUndo()
+        {
+            using (LayerTestHost h = new LayerTestHost())
+            {
+                PropertyGrid grid = new PropertyGrid { Dock = DockStyle.Right };
+                h.Form.Controls.Add(grid);
+                h.Layer.SelectedShapeChanged += (s, o, m) => grid.SelectedObject = o;
+                Guid step = h.Draw(4, new Point(60, 200)).NodeID;
+                string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+                try
+                {
+                    Assert.True(h.Layer.SaveWorkFlow(file));
+                    Assert.True(h.Layer.OpenWorkFlow(file));
+                }
+                finally
+                {
+                    File.Delete(file);
+                }
+
+                h.Drag(h.El(step).Center, Point.Add(h.El(step).Center, new Size(40, 0)));
+                SetFill(h, grid, step, "EndColor", Color.Yellow);
+                Assert.Equal(Color.Yellow, ((Shape)h.El(step)).GraphColor.EndColor);
+
+                // 撤销恢复的（打开时的）步骤同样
+                Assert.True(h.Key(Keys.Control | Keys.Z));
+                SetFill(h, grid, step, "BeginColor", Color.Red);
+                Assert.Equal(Color.Red, ((Shape)h.El(step)).GraphColor.BeginColor);
+            }
+        }
+
+        [Fact]
+        public void StepControlSettings_ListTheHostsControls_AndKeepTheEdits()
+        {
+            using (LayerTestHost h = new LayerTestHost())
+            {
+                Container business = new Container();
+                business.Add(new TextBox { Name = "txtApplicant" });
+                business.Add(new ComboBox { Name = "cboDept" });
+                h.Layer.YwComponentCollection = business.Components;
+                Guid step = h.Draw(4, new Point(60, 200)).NodeID;
+
+                string[] listed = null;
+                LayerTestHost.Answer(f =>
+                {
+                    DataTable dt = (DataTable)((BindingSource)f.Controls.OfType<DataGridView>().Single().DataSource).DataSource;
+                    listed = dt.Rows.Cast<DataRow>().Select(r => (string)r["CtrlName"]).ToArray();
+                    foreach (DataRow r in dt.Select("CtrlName = 'cboDept'"))
+                    {
+                        r["Required"] = true;
+                    }
+                    ((Button)f.AcceptButton).PerformClick();
+                    return DialogResult.OK;
+                });
+                Menu(h, "ComponetSetting");
+                Assert.Equal(new[] { "txtApplicant", "cboDept" }, listed);
+                DataTable kept = ((RealNode)h.Pd.GraphNode[step]).PropSetting.PropTable;
+                Assert.Equal(new[] { false, true }, kept.Rows.Cast<DataRow>().Select(r => (bool)r["Required"]));
             }
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 
@@ -172,6 +173,24 @@ namespace Tests
         {
             object[] args = { Message.Create(Layer.Handle, 0x100, IntPtr.Zero, IntPtr.Zero), k };
             return (bool)Call("ProcessCmdKey", args);
+        }
+
+        /// <summary>
+        /// 下一个打开的模态窗体（提示框或对话框）交给 answer，按它返回的结果关闭
+        /// </summary>
+        public static void Answer(Func<Form, DialogResult> answer)
+        {
+            Timer t = new Timer { Interval = 50 };
+            t.Tick += delegate
+            {
+                Form f = Application.OpenForms.Cast<Form>().FirstOrDefault(o => o.Modal);
+                if (f != null)
+                {
+                    t.Dispose();
+                    f.DialogResult = answer(f);
+                }
+            };
+            t.Start();
         }
 
         public void Dispose()

@@ -784,7 +784,10 @@ namespace Layer
                 return;
             }
             WorkFlowDefinition.frmPropSet dialog = new WorkFlowDefinition.frmPropSet();
-            dialog.PropTable = rNode.PropSetting;
+            // 与整个流程的控件属性编辑相同：宿主的每个业务控件一行，沿用步骤已有的设置
+            string[][] items = WorkFlowDefinition.GlobalVars.GetYwCtrlItems(this.pd.YwComponents, WorkFlowDefinition.YwCtrlType.StepItem, this.pd.WfConfig.SelCtrls);
+            dialog.PropTable = new WorkFlowDefinition.CtrolProperty(WorkFlowDefinition.DatabaseManager.FixStepComponetSettingTable(items, rNode.PropSetting.PropTable,
+                rNode.NodeID.ToString(), string.IsNullOrEmpty(rNode.Text) ? rNode.StepName : rNode.Text));
             dialog.StepType = rNode.StepType;
             if (dialog.ShowDialog() == DialogResult.OK)
             {
@@ -3654,14 +3657,14 @@ new float[]{0.0f, 0.0f, 0.0f, 0.0f, 1.0F}
                 //将查询出的数据集连接到listView
                 InitListView();
             }
-            panel5.Top = this.Top + this.Height;
+            panel5.Top = this.ClientSize.Height;
             panel5.Left = 0;
-            panel5.Width = this.Left + this.Width;
+            panel5.Width = this.ClientSize.Width;
             panel5.Height = 100;
             panel5.Visible = true;
             // The panel is raised one pixel per step in a tight loop with no repaint in between,
             // so it ends 100 pixels up from the bottom.
-            while (panel5.Top > this.Top + this.Height - panel5.Height)
+            while (panel5.Top > this.ClientSize.Height - panel5.Height)
             {
                 panel5.Top = panel5.Top - 1;
             }
@@ -3687,7 +3690,7 @@ new float[]{0.0f, 0.0f, 0.0f, 0.0f, 1.0F}
             Region rgHiddenIconRect = new Region(new Rectangle(new Point((sender as System.Windows.Forms.Panel).Left + (sender as System.Windows.Forms.Panel).Width - 26, (sender as System.Windows.Forms.Panel).Top + 6), new Size(10, 6)));
             if (rgHiddenIconRect.IsVisible(curPos))
             {
-                while (panel5.Top < this.Top + this.Height)
+                while (panel5.Top < this.ClientSize.Height)
                 {
                     panel5.Top = panel5.Top + 1;
                 }

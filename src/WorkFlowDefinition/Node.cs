@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Design;
 using System.Drawing.Drawing2D;
+using System.Runtime.Serialization;
 
 namespace WorkFlowDefinition
 {
@@ -200,7 +201,42 @@ namespace WorkFlowDefinition
         public FillColor GraphColor
         {
             get { return m_GraphColor; }
-            set { if (m_GraphColor != value) { m_GraphColor = value; OnPropertyValueChanged("GraphColor", value); } }
+            set
+            {
+                if (m_GraphColor != value)
+                {
+                    if (m_GraphColor != null)
+                    {
+                        m_GraphColor.Changed -= GraphColor_Changed;
+                    }
+                    m_GraphColor = value;
+                    if (value != null)
+                    {
+                        value.Changed += GraphColor_Changed;
+                    }
+                    OnPropertyValueChanged("GraphColor", value);
+                }
+            }
+        }
+
+        /// <summary>
+        /// 填充色被就地修改：与换成另一个填充色相同，同步到图元并重绘
+        /// </summary>
+        private void GraphColor_Changed(object sender, EventArgs e)
+        {
+            OnPropertyValueChanged("GraphColor", m_GraphColor);
+        }
+
+        /// <summary>
+        /// 撤销与重做恢复的步骤重新接收填充色的修改
+        /// </summary>
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
+            if (m_GraphColor != null)
+            {
+                m_GraphColor.Changed += GraphColor_Changed;
+            }
         }
 
         /// <summary>

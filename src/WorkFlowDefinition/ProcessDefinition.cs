@@ -463,11 +463,11 @@ namespace WorkFlowDefinition
         }
 
         /// <summary>
-        /// 清空后载入：每个图元引发 LoadShape，再重建步骤与连接关系，最后引发 WorkFlowOpened
+        /// 先读出全部对象（读不出时流程不变），再清空并载入：每个图元引发 LoadShape，
+        /// 再重建步骤与连接关系，最后引发 WorkFlowOpened
         /// </summary>
         internal void LoadFromXml(string xml)
         {
-            Clear();
             XMLDefine xd = new XMLDefine();
             xd.CreateNewDoc(new MemoryStream(Encoding.UTF8.GetBytes(xml)));
             List<Hashtable> items = new List<Hashtable>();
@@ -483,6 +483,7 @@ namespace WorkFlowDefinition
                 items.Add(ht);
             }
 
+            Clear();
             WorkFlowSavingEventArgs e = new WorkFlowSavingEventArgs();
             foreach (Hashtable ht in items)
             {

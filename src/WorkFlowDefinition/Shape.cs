@@ -17,11 +17,25 @@ namespace WorkFlowDefinition
         private Color m_BeginColor = Color.White;
         private Color m_EndColor = Color.LightSteelBlue;
 
+        /// <summary>
+        /// 起始色或结束色被修改（属性表就地修改填充色时，由所属步骤转为它的属性更改）
+        /// </summary>
+        [field: NonSerialized]
+        public event EventHandler Changed;
+
         [DisplayName("起始色"), Description("填充的起始颜色（上）。")]
-        public Color BeginColor { get { return m_BeginColor; } set { m_BeginColor = value; } }
+        public Color BeginColor { get { return m_BeginColor; } set { m_BeginColor = value; OnChanged(); } }
 
         [DisplayName("结束色"), Description("填充的结束颜色（下）。")]
-        public Color EndColor { get { return m_EndColor; } set { m_EndColor = value; } }
+        public Color EndColor { get { return m_EndColor; } set { m_EndColor = value; OnChanged(); } }
+
+        private void OnChanged()
+        {
+            if (Changed != null)
+            {
+                Changed(this, EventArgs.Empty);
+            }
+        }
 
         /// <summary>
         /// 产生填充指定区域的画刷
