@@ -250,24 +250,28 @@ namespace Tests
         {
             using (LayerTestHost h = new LayerTestHost())
             {
-                string file = Path.GetTempFileName();
-                File.WriteAllText(file, "not a flow");
                 BaseShape step = h.Draw(4, new Point(60, 200));
                 Guid[] ids = h.Pd.GraphElement.Keys.ToArray();
-                bool told = false;
-                LayerTestHost.Answer(f => { told = true; return DialogResult.OK; });
-                try
+                // 不是 XML 的文件，以及不是流程的 XML 文件
+                foreach (string text in new[] { "not a flow", "<root><item><x>1</x></item></root>" })
                 {
-                    Assert.False(h.Layer.OpenWorkFlow(file));
+                    string file = Path.GetTempFileName();
+                    File.WriteAllText(file, text);
+                    bool told = false;
+                    LayerTestHost.Answer(f => { told = true; return DialogResult.OK; });
+                    try
+                    {
+                        Assert.False(h.Layer.OpenWorkFlow(file));
+                    }
+                    finally
+                    {
+                        File.Delete(file);
+                    }
+                    Assert.True(told);
+                    Assert.Equal(ids, h.Pd.GraphElement.Keys.ToArray());
+                    Assert.Same(h.Pd.GraphNode[step.NodeID], h.Layer.SelectedObject);
+                    Assert.False(h.Pd.IsStackEmpty(StackType.Undo));
                 }
-                finally
-                {
-                    File.Delete(file);
-                }
-                Assert.True(told);
-                Assert.Equal(ids, h.Pd.GraphElement.Keys.ToArray());
-                Assert.Same(h.Pd.GraphNode[step.NodeID], h.Layer.SelectedObject);
-                Assert.False(h.Pd.IsStackEmpty(StackType.Undo));
             }
         }
 

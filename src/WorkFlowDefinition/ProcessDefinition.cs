@@ -463,7 +463,7 @@ namespace WorkFlowDefinition
         }
 
         /// <summary>
-        /// 先读出全部对象（读不出时流程不变），再清空并载入：每个图元引发 LoadShape，
+        /// 先读出全部对象（读不出或不是流程对象时流程不变），再清空并载入：每个图元引发 LoadShape，
         /// 再重建步骤与连接关系，最后引发 WorkFlowOpened
         /// </summary>
         internal void LoadFromXml(string xml)
@@ -479,6 +479,10 @@ namespace WorkFlowDefinition
                 while (xd.Read(ref name, ref val, ref sub))
                 {
                     ht[name] = val;
+                }
+                if (!ht.ContainsKey("Kind"))
+                {
+                    throw new FormatException("文件不是流程定义：第 " + (items.Count + 1) + " 个对象没有 Kind。");
                 }
                 items.Add(ht);
             }
