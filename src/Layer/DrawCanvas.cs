@@ -515,9 +515,10 @@ namespace Layer
             // throw; any result other than OK keeps the old value.
             if (DialogResult.OK == edSvc.ShowDialog(fs))
             {
-                return fs.PropertySetting;
+                value = fs.PropertySetting;
             }
 
+            fs.Dispose();
             return value;
         }
     }

@@ -57,9 +57,8 @@ namespace Layer
                 {
                     realNode.IsAdjust = false;
                     realNode.TransitionList = new TreeViewManager.TreeViewData(treeView);
-                    // Returns here, so any later real nodes in the list are not processed when one
-                    // has no successors.
-                    return;
+                    // Goes on with the next real node, so each of them gets its list rebuilt.
+                    continue;
                 }
 
                 // Transitions already saved are reloaded so settings on existing entries survive.
@@ -135,8 +134,8 @@ namespace Layer
             List<Guid> lisNextSteps = new List<Guid>();
 
             // Follows lines leaving guid. Non-real nodes are walked through recursively until real
-            // steps are reached. A cycle made only of non-real nodes recurses without end, and a
-            // step reachable by two paths appears twice.
+            // steps are reached. A cycle made only of non-real nodes recurses without end; a step
+            // reachable by two paths is listed once.
             foreach (Guid id in m_ProcDef.GraphRelation.Keys)
             {
                 Guid[] guids = m_ProcDef.GraphRelation[id].GetLineJoints(id);
@@ -156,7 +155,7 @@ namespace Layer
                 }
             }
 
-            return lisNextSteps;
+            return lisNextSteps.Distinct().ToList();
         }
 
         private List<Guid> GetRealNodes(Guid guid)

@@ -350,7 +350,7 @@ namespace Layer
         {
             //水平滚动条是ScrollOrientation=0
             //垂直滚动条是ScrollOrientation=1
-            if (e.Type == ScrollEventType.SmallIncrement || e.Type == ScrollEventType.SmallDecrement || e.Type == ScrollEventType.ThumbPosition)
+            if (e.Type == ScrollEventType.SmallIncrement || e.Type == ScrollEventType.SmallDecrement || e.Type == ScrollEventType.LargeIncrement || e.Type == ScrollEventType.LargeDecrement || e.Type == ScrollEventType.ThumbPosition)
             {
                 if (e.ScrollOrientation == ScrollOrientation.HorizontalScroll)
                 {
@@ -678,6 +678,7 @@ namespace Layer
                     // Only the label's original rectangle is invalidated; the new position is
                     // shown by the line redrawing its text.
                     panel3.Invalidate(new Rectangle(new Point(this.m_MoveTextBLeft, this.m_MoveTextBTop), this.m_MoveText.Size));
+                    this.m_MoveText.Dispose();
                     this.m_MoveText = null;
                 }
             }
@@ -703,11 +704,13 @@ namespace Layer
 
         private void panel4_Paint(object sender, PaintEventArgs e)
         {
+            Pen pen = new Pen(Color.DimGray, 6);
             //系统绘制垂直轴
-            e.Graphics.DrawLine(new Pen(Color.DimGray, 6), panel4.Width - 20, 21, panel4.Width - 20, panel4.Height - 20);
+            e.Graphics.DrawLine(pen, panel4.Width - 20, 21, panel4.Width - 20, panel4.Height - 20);
 
             //系统绘制水平轴
-            e.Graphics.DrawLine(new Pen(Color.DimGray, 6), panel4.Width - 17, panel4.Height - 20, 22, panel4.Height - 20);
+            e.Graphics.DrawLine(pen, panel4.Width - 17, panel4.Height - 20, 22, panel4.Height - 20);
+            pen.Dispose();
         }
         private void rulerV_MouseMove(object sender, MouseEventArgs e)
         {
@@ -842,6 +845,7 @@ namespace Layer
         public void ClearWorkFlow()
         {
             pd.Clear();
+            m_IsHistory = false;
             m_TmpShapeTable.Clear();
             m_MultiSelShapeList.Clear();
             m_ClickGuid = Guid.Empty;
@@ -861,6 +865,7 @@ namespace Layer
             try
             {
                 m_OldWfd = pd.LoadFromDb(flowVer);
+                m_IsHistory = false;
                 m_OldFdc = m_DrawCanvas.GetHashCode();
                 // An empty loaded flow is seeded with the default start layout so the canvas is
                 // never blank after opening.
@@ -914,6 +919,7 @@ namespace Layer
                 if (fileName != string.Empty)
                 {
                     pd.LoadFromFile(fileName);
+                    m_IsHistory = false;
                     if (pd.GraphElement.Count == 0)
                     {
                         InitializeWorkFlow();
@@ -2363,7 +2369,9 @@ namespace Layer
             p.DashOffset = 5;
             g.DrawRectangle(p, m_SelRectangle);
             // A translucent fill (alpha 150) lets the shapes under the band stay visible.
-            g.FillRectangle(new SolidBrush(Color.FromArgb(150, 244, 244, 255)), m_SelRectangle);
+            SolidBrush brush = new SolidBrush(Color.FromArgb(150, 244, 244, 255));
+            g.FillRectangle(brush, m_SelRectangle);
+            brush.Dispose();
             p.Dispose();
             p = null;
             g.Dispose();
@@ -2906,7 +2914,9 @@ namespace Layer
                         strHistoryLabel += " 提交时间:" + (listView1.SelectedItems[0].Tag as DataRow)["SysDate"].ToString() + Environment.NewLine;
                         strHistoryLabel += " 注释:" + (listView1.SelectedItems[0].Tag as DataRow)["Description"].ToString();
                     }
-                    G.FillRectangle(new TextureBrush(this.BuildWatermark(strHistoryLabel)), 0, 0, this.panel4.Width, this.panel4.Height);
+                    using (System.Drawing.Image wm = this.BuildWatermark(strHistoryLabel))
+                    using (TextureBrush tb = new TextureBrush(wm))
+                        G.FillRectangle(tb, 0, 0, this.panel4.Width, this.panel4.Height);
                 }
                
                 //绘制背景
@@ -3103,6 +3113,7 @@ namespace Layer
                     Bitmap b = (Bitmap)pd.WfConfig.Pictures[dStyle].Clone();
                     b.MakeTransparent();
                     G.DrawImage(b, dRect.Location);
+                    b.Dispose();
                 }
             }
         }
@@ -3119,7 +3130,7 @@ namespace Layer
         public System.Drawing.Image BuildWatermark(string rMarkText)
         {
             //原图  
-            System.Drawing.Image i = System.Drawing.Image.FromHbitmap(global::Layer.Properties.Resources.History.GetHbitmap());
+            System.Drawing.Image i = new Bitmap(global::Layer.Properties.Resources.History);
             int width = i.Width;
             int height = i.Height;
             Bitmap p = new Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
@@ -3137,6 +3148,8 @@ namespace Layer
             System.Drawing.SizeF crSize = new System.Drawing.SizeF();
             for (int i1 = 0; i1 < 7; i1++)
             {
+                if (crFont != null)
+                    crFont.Dispose();
                 crFont = new System.Drawing.Font("arial", sizes[i1], System.Drawing.FontStyle.Bold);
                 crSize = g.MeasureString(rMarkText, crFont);
                 if ((ushort)crSize.Width < (ushort)width)
@@ -3203,11 +3216,18 @@ new float[]{0.0f, 0.0f, 0.0f, 0.0f, 1.0F}
             y = 10;
             gbmPhoto.DrawImage(i2, new System.Drawing.Rectangle(x, y, w, h), 0, 0, width2, height2, System.Drawing.GraphicsUnit.Pixel, ImgAttrib);
 
+            i.Dispose();
             i = bmPhoto;
             g.Dispose();
             gbmPhoto.Dispose();
-            if (!System.IO.File.Exists("c:\\b.jpg"))
-                i.Save("c:\\b.jpg", System.Drawing.Imaging.ImageFormat.Jpeg);
+            crFont.Dispose();
+            semiTransBrush.Dispose();
+            semiTransBrush2.Dispose();
+            StrFormat.Dispose();
+            ImgAttrib.Dispose();
+            p.Dispose();
+            if (!System.IO.File.Exists(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "b.jpg")))
+                i.Save(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "b.jpg"), System.Drawing.Imaging.ImageFormat.Jpeg);
             i2.Dispose(); p = null;
             return i;
         }
@@ -3242,7 +3262,9 @@ new float[]{0.0f, 0.0f, 0.0f, 0.0f, 1.0F}
             GG.DrawImage(bitmap, new Rectangle(new Point(0, 0), new Size(panel3.Width, panel3.Height)));
 
             Rectangle sRt = this.m_DrawCanvas.RectangleToScale(m_SenRectangle);
-            GG.DrawRectangle(new Pen(Brushes.Red,2f), sRt);
+            Pen pen = new Pen(Brushes.Red, 2f);
+            GG.DrawRectangle(pen, sRt);
+            pen.Dispose();
 
             bitmap.Dispose();
             bitmap = null;

@@ -182,6 +182,7 @@ namespace Layer
                     string pt4 = PropTables["EndPoints"].ToString();
                     MemoryStream ms4 = new MemoryStream(Convert.FromBase64String(pt4));
                     BinaryFormatter bf4 = new BinaryFormatter();
+                    bf4.Binder = new FlowDataBinder();
                     object pt5 = bf4.Deserialize(ms4);
                     ms4.Close();
                     List<Point> lp = new List<Point>();
@@ -223,6 +224,7 @@ namespace Layer
                         string pt = PropTables["GraphColor"].ToString();
                         MemoryStream ms = new MemoryStream(Convert.FromBase64String(pt));
                         BinaryFormatter bf = new BinaryFormatter();
+                        bf.Binder = new FlowDataBinder();
                         ((Shape)graphElem).GraphColor = (FillColor)bf.Deserialize(ms);
                         ms.Close();
                     }
@@ -231,6 +233,7 @@ namespace Layer
                         string pt = PropTables["VerAlignment"].ToString();
                         MemoryStream ms = new MemoryStream(Convert.FromBase64String(pt));
                         BinaryFormatter bf = new BinaryFormatter();
+                        bf.Binder = new FlowDataBinder();
                         ((Shape)graphElem).VerAlignment = (StringAlignment)bf.Deserialize(ms);
                         ms.Close();
                     }
@@ -239,6 +242,7 @@ namespace Layer
                         string pt = PropTables["HerAlignment"].ToString();
                         MemoryStream ms = new MemoryStream(Convert.FromBase64String(pt));
                         BinaryFormatter bf = new BinaryFormatter();
+                        bf.Binder = new FlowDataBinder();
                         ((Shape)graphElem).HerAlignment = (StringAlignment)bf.Deserialize(ms);
                         ms.Close();
                     }
@@ -247,6 +251,7 @@ namespace Layer
                         string pt = PropTables["TextLocation"].ToString();
                         MemoryStream ms = new MemoryStream(Convert.FromBase64String(pt));
                         BinaryFormatter bf = new BinaryFormatter();
+                        bf.Binder = new FlowDataBinder();
                         (graphElem as Line).TextLocation = (Point)bf.Deserialize(ms);
                         ms.Close();
                     }
@@ -280,6 +285,8 @@ namespace Layer
 
             if (isDelBase)
             {
+                //按删除处理原图元：去掉它们的关联关系并调整相连图元的出入度
+                DeleteFlowChart(new List<Guid>(PasteShapeTable.Keys).FindAll(m_ProcDef.GraphElement.ContainsKey), true);
                 foreach (Guid guid in PasteShapeTable.Keys)
                 {
                     if (m_ProcDef.GraphElement.ContainsKey(guid))
@@ -375,7 +382,6 @@ namespace Layer
                         {
                             tempPoint.Offset(pfSrc, pfDst, OffsetMode.LineFixEndPoint);
                         }
-                        tempPoint.Offset(pfSrc, pfDst, OffsetMode.LineFixEndPoint);
                         adShapeTable.Add(guid, tempPoint);
                         break;
                     default:
@@ -614,6 +620,10 @@ namespace Layer
                     if (m_ProcDef.GraphRelation.ContainsKey(guid1))
                     {
                         EndPoints = m_ProcDef.GraphRelation[guid1].GetLineJoints(guid1);
+                    }
+                    else
+                    {
+                        EndPoints = new Guid[] { Guid.Empty, Guid.Empty };
                     }
                     //如果bs这个图元包含图元line的起始点
                     if (bs.ShapeRectBounds.Contains(line.BeginPoint))
@@ -1324,6 +1334,7 @@ namespace Layer
             {
                 Bitmap tmpMap = (Bitmap)m_ProcDef.WfConfig.Pictures[nType].Clone();//产生对应的图片信息
                 bs.PicSize = tmpMap.Size;//将图片大小附加到基本图元里面
+                tmpMap.Dispose();
             }
 
             SetShapeLocation(bs);
@@ -1681,7 +1692,7 @@ namespace Layer
                 return false;
             }
             int shapeStyle = lbs.DrawStyle;
-            if ((shapeStyle>= m_ProcDef.WfConfig.NodeConfig.Length))
+            if ((shapeStyle>= m_ProcDef.WfConfig.NodeConfig.GetLength(0)))
             {
                 return true;
             }
@@ -1821,14 +1832,14 @@ namespace Layer
                         Guid destGuid = relation[endIndex].ShapeID;
                         if (m_ProcDef.GraphNode[destGuid] is RealNode)
                         {
-                            nextSteps.Add(destGuid, relation[startIndex].LineID);
+                            nextSteps[destGuid] = relation[startIndex].LineID;
                         }
                         else
                         {
                             List<Guid> destList = GetNextSteps(destGuid);
                             foreach (Guid dg in destList)
                             {
-                                nextSteps.Add(dg, relation[startIndex].LineID);
+                                nextSteps[dg] = relation[startIndex].LineID;
                             }
                         }
                     }
@@ -2031,7 +2042,7 @@ namespace Layer
                 return true;
             }
             int shapeStyle = lbs.DrawStyle;
-            if (shapeStyle >= m_ProcDef.WfConfig.NodeConfig.Length)
+            if (shapeStyle >= m_ProcDef.WfConfig.NodeConfig.GetLength(0))
             {
                 return false;
             }

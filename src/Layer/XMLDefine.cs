@@ -189,8 +189,8 @@ namespace Layer
         {
             System.Reflection.PropertyInfo childObjectName = childObject.GetType().GetProperty("Name");
             System.Xml.XmlNode Child = null;
-            // Both branches build the same element. Line 185 still throws if the object has no
-            // Name property.
+            // Both branches build the same element; only an object with a Name property gets the
+            // Name attribute.
             if (childObjectName == null)
             {
                 Child = xmlDoc.CreateNode("element", "Object", "");
@@ -198,10 +198,10 @@ namespace Layer
             else
             {
                 Child = xmlDoc.CreateNode("element", "Object", "");
+                System.Xml.XmlAttribute Attr = xmlDoc.CreateAttribute("Name");
+                Attr.Value = childObjectName.GetValue(childObject, null).ToString();
+                Child.Attributes.Append(Attr);
             }
-            System.Xml.XmlAttribute Attr = xmlDoc.CreateAttribute("Name");
-            Attr.Value = childObject.GetType().GetProperty("Name").GetValue(childObject, null).ToString();
-            Child.Attributes.Append(Attr);
             RootNode.AppendChild(Child);
             // Descends into the new element. Every Begin must be matched by ChildValue_End, or
             // later writes land at the wrong depth.
@@ -359,12 +359,13 @@ namespace Layer
         private void ObjectValue(System.Xml.XmlNode xn, ref string retValue)
         {
             // Flattens a subtree into "name.value;" pairs. Named from the parent element, and a
-            // text child gives its text. For example <Width>10</Width> adds "Width.10;".
+            // text child gives its text. For example <Width>10</Width> adds "Width.10;", and an
+            // empty <Width/> adds "Width.;".
             if (xn.HasChildNodes)
             {
                 for (int i = 0; i < xn.ChildNodes.Count; i++)
                 {
-                    if (xn.ChildNodes[i].HasChildNodes)
+                    if (xn.ChildNodes[i].HasChildNodes || xn.ChildNodes[i] is System.Xml.XmlElement)
                     {
                         ObjectValue(xn.ChildNodes[i], ref retValue);
                     }
@@ -400,9 +401,9 @@ namespace Layer
         public bool Next()
         {
             subIndex = -1;
-            if (xmlDoc.ChildNodes[0].HasChildNodes)
+            if (xmlDoc.DocumentElement.HasChildNodes)
             {
-                if (nodeIndex < xmlDoc.ChildNodes[0].ChildNodes.Count - 1)
+                if (nodeIndex < xmlDoc.DocumentElement.ChildNodes.Count - 1)
                 {
                     nodeIndex++;
                     return true;
@@ -419,20 +420,20 @@ namespace Layer
         public bool Read(ref string Name,ref string Val,ref bool SubNode)
         {
             // Next must have returned true first, or nodeIndex is -1 and the indexer fails.
-            if (subIndex < xmlDoc.ChildNodes[0].ChildNodes[nodeIndex].ChildNodes.Count - 1)
+            if (subIndex < xmlDoc.DocumentElement.ChildNodes[nodeIndex].ChildNodes.Count - 1)
             {
                 subIndex++;
-                Name = xmlDoc.ChildNodes[0].ChildNodes[nodeIndex].ChildNodes[subIndex].Name;
-                // An element with more than one child node is returned as raw XML and flagged as a
-                // subnode. With one text child, only its text is returned.
-                if (xmlDoc.ChildNodes[0].ChildNodes[nodeIndex].ChildNodes[subIndex].ChildNodes.Count > 1)
+                Name = xmlDoc.DocumentElement.ChildNodes[nodeIndex].ChildNodes[subIndex].Name;
+                // An element with more than one child node, or with a child element, is returned as
+                // raw XML and flagged as a subnode. With one text child, only its text is returned.
+                if (xmlDoc.DocumentElement.ChildNodes[nodeIndex].ChildNodes[subIndex].ChildNodes.Count > 1 || xmlDoc.DocumentElement.ChildNodes[nodeIndex].ChildNodes[subIndex].FirstChild is System.Xml.XmlElement)
                 {
-                    Val = xmlDoc.ChildNodes[0].ChildNodes[nodeIndex].ChildNodes[subIndex].OuterXml;
+                    Val = xmlDoc.DocumentElement.ChildNodes[nodeIndex].ChildNodes[subIndex].OuterXml;
                     SubNode = true;
                 }
                 else
                 {
-                    Val = xmlDoc.ChildNodes[0].ChildNodes[nodeIndex].ChildNodes[subIndex].InnerText;
+                    Val = xmlDoc.DocumentElement.ChildNodes[nodeIndex].ChildNodes[subIndex].InnerText;
                     SubNode = false;
                 }
                 return true;

@@ -146,15 +146,17 @@ namespace ShowHistory
                 // Only hides the control; it is not disposed and can be shown again.
                 base.Visible = false;
             }
+            region.Dispose();
         }
 
         private void panel1_Paint(object sender, PaintEventArgs e)
         {
-            Pen pen = new Pen(new SolidBrush(Color.Black));
+            Pen pen = new Pen(Color.Black);
             // The two diagonals span x from Width-30 to Width-20 and y from 7 to Height-7. At the
             // 24-pixel header height that is a 10x10 square.
             e.Graphics.DrawLine(pen, new Point(((sender as Panel).Left + (sender as Panel).Width) - 30, (sender as Panel).Top + 7), new Point(((sender as Panel).Left + (sender as Panel).Width) - 20, ((sender as Panel).Top + (sender as Panel).Height) - 7));
             e.Graphics.DrawLine(pen, new Point(((sender as Panel).Left + (sender as Panel).Width) - 20, (sender as Panel).Top + 7), new Point(((sender as Panel).Left + (sender as Panel).Width) - 30, ((sender as Panel).Top + (sender as Panel).Height) - 7));
+            pen.Dispose();
         }
 
         protected void OnSelectedShapeChanged(object selObj, string msg)

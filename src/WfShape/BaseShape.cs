@@ -37,7 +37,7 @@ namespace WfShape
 
         protected Guid m_NodeID;               //节点唯一ID      
         /// <summary>
-        /// Not copied by the copy constructor, although Clone copies it.
+        /// Copied by the copy constructor and by Clone.
         /// </summary>
         protected int m_DrawStyle;        //实线or虚线
         
@@ -114,6 +114,7 @@ namespace WfShape
             this.m_ShapeStyle = bs.m_ShapeStyle;
             //节点ID保存
             this.m_NodeID = bs.m_NodeID;
+            this.m_DrawStyle = bs.m_DrawStyle;//实线or虚线
         }
         
         #region 属性

@@ -106,10 +106,10 @@ namespace WfShape
         public override BaseShape Clone()
         {
             Line nl = new Line(base.Clone());
-            // The clone shares the same point lists and arrow caps as this line; they are not
-            // copied.
-            nl.LinePoints = LinePoints;
-            nl.MidPoints = MidPoints;
+            // The clone gets its own copies of the point lists and shares the arrow caps with this
+            // line.
+            nl.LinePoints = new List<PointF>(LinePoints);
+            nl.MidPoints = new List<PointF>(MidPoints);
             nl.m_LineCapb = m_LineCapb;
             nl.m_LineCape = m_LineCape;
 
@@ -145,9 +145,13 @@ namespace WfShape
             else
             {
                 // The label is drawn at the centre of the path's bounding box.
-                G.DrawString(m_Text, tFont, new SolidBrush(tColor), pX, pY);
+                SolidBrush brush = new SolidBrush(tColor);
+                G.DrawString(m_Text, tFont, brush, pX, pY);
+                brush.Dispose();
             }
-            G.DrawPath(GetPen(dMode), gp);
+            Pen pen = GetPen(dMode);
+            G.DrawPath(pen, gp);
+            pen.Dispose();
             switch(dMode)
             {
                 case EmisDrawMode.Select:
@@ -199,7 +203,9 @@ namespace WfShape
             Pen p = new Pen(Color.Black, 2);
             // Hit testing uses a fixed 2-unit pen, so a point on the line counts only if it is
             // within about 1 unit of the path; handle hits are checked first and take priority.
-            if (gp.IsOutlineVisible(Pt, p))
+            bool onLine = gp.IsOutlineVisible(Pt, p);
+            p.Dispose();
+            if (onLine)
             {
                 return CursorLocation.LineOther;
             }
@@ -215,7 +221,9 @@ namespace WfShape
         public override bool IsVisible(PointF Pt)
         {
             Pen p = GetPen(EmisDrawMode.Normal);
-            if (gp.IsOutlineVisible(Pt, p))
+            bool onLine = gp.IsOutlineVisible(Pt, p);
+            p.Dispose();
+            if (onLine)
             {
                 return true;
             }
@@ -527,6 +535,9 @@ namespace WfShape
             float vc, hc;
             float x = Pos.X, y = Pos.Y, d = 0;
             float[] k = LineKX(PB, PE);
+            // A point outside the segment's box, widened by 2 units, is not on the segment.
+            if (!RectangleF.FromLTRB(Math.Min(PB.X, PE.X) - 2, Math.Min(PB.Y, PE.Y) - 2, Math.Max(PB.X, PE.X) + 2, Math.Max(PB.Y, PE.Y) + 2).Contains(Pos))
+                return 10000;
 
             // A horizontal segment has no vertical distance to measure, so vc is set to the same
             // large value and only the vertical offset from the line counts.
@@ -543,10 +554,9 @@ namespace WfShape
                 }
                 else
                 {
-                    // Takes the smaller of the horizontal and vertical gaps to the infinite line
-                    // through PB and PE rather than the perpendicular distance, and ignores where
-                    // the segment ends. For example, the point (5, 7) and the line y = x give gaps
-                    // of 2 and 2, so d is 2.
+                    // Takes the smaller of the horizontal and vertical gaps to the line through PB
+                    // and PE rather than the perpendicular distance. For example, the point (5, 7)
+                    // and the line y = x give gaps of 2 and 2, so d is 2.
                     vc = Math.Abs(x - ((y - k[1]) / k[0]));
                     hc = Math.Abs(y - (k[0] * x + k[1]));
                 }
@@ -570,12 +580,14 @@ namespace WfShape
                 PointF pf4 = shapeList[i].P2;
                 float[] k1 = LineKX(pf1, pf2);
                 float[] k2 = LineKX(pf3, pf4);
-                // Converts the slope's arctangent from radians to degrees; a vertical segment's
-                // sentinel slope of 10000 gives just under 90 degrees, so it merges with other
-                // near-vertical segments.
-                float ag1 = (float)(Math.Atan(k1[0]) * 57.29577951308232);
-                float ag2 = (float)(Math.Atan(k2[0]) * 57.29577951308232);
+                // Converts each segment's direction from radians to degrees, so near-vertical
+                // segments running the same way merge whatever the sign of their slopes, and a
+                // segment doubling back on its neighbour (180 degrees apart) keeps its bend.
+                float ag1 = (float)(Math.Atan2(pf2.Y - pf1.Y, pf2.X - pf1.X) * 57.29577951308232);
+                float ag2 = (float)(Math.Atan2(pf4.Y - pf3.Y, pf4.X - pf3.X) * 57.29577951308232);
                 float ag3 = Math.Abs(ag1 - ag2);
+                if (ag3 > 180)
+                    ag3 = 360 - ag3;
                 // Adjacent segments whose directions differ by less than 10 degrees are replaced
                 // by one segment from the first one's start to the second one's end, dropping the
                 // shared bend point.

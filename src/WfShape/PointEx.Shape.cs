@@ -210,9 +210,14 @@ namespace WfShape
 				StringFormat sf = new StringFormat(StringFormatFlags.NoClip);
 				sf.Alignment =  StringAlignment.Center;
 				sf.LineAlignment =  StringAlignment.Center;
-				G.DrawString(m_Text,tFont,new SolidBrush(tColor),bound,sf);
+				SolidBrush brush = new SolidBrush(tColor);
+				G.DrawString(m_Text,tFont,brush,bound,sf);
+				brush.Dispose();
+				sf.Dispose();
 			}
-			G.DrawPath(GetPen(dMode),gp);
+			Pen pen = GetPen(dMode);
+			G.DrawPath(pen,gp);
+			pen.Dispose();
 			switch( dMode )
 			{
 				case EmisDrawMode.Select:
@@ -279,11 +284,12 @@ namespace WfShape
 		{
 			int icount = EndPoints.Count;
 			if(icount == 0 ) return PointF.Empty;
+			if(icount == 1 ) return EndPoints[0];
 			float[] fLen = new float[icount];
 			// Only odd indexes are measured, so only EndPoints 1, 3, 5 and so on can be returned.
 			for(int i=1;i<EndPoints.Count;i+=2)
 				fLen[i] =DistPtoP(EndPoints[i],Pt);
-			// With exactly one end point this index is past the array and throws.
+			// With exactly one end point the only point was returned above.
 			float fEnd = fLen[1];
 			int k = 1;
 			for(int i =3;i<fLen.Length;i+=2)

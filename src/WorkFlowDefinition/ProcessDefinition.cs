@@ -190,11 +190,11 @@ namespace WorkFlowDefinition
             }
         }
 
-        private static object Deserialize(byte[] data)
+        private static object Deserialize(byte[] data, FlowDataBinder binder = null)
         {
             using (MemoryStream ms = new MemoryStream(data))
             {
-                return new BinaryFormatter().Deserialize(ms);
+                return new BinaryFormatter { Binder = binder }.Deserialize(ms);
             }
         }
 
@@ -585,7 +585,7 @@ namespace WorkFlowDefinition
 
         private static object FromBase64(string s)
         {
-            return Deserialize(Convert.FromBase64String(s));
+            return Deserialize(Convert.FromBase64String(s), new FlowDataBinder());
         }
 
         #endregion
