@@ -171,6 +171,7 @@ namespace Tests
 
                 Assert.Equal(Point.Add(t, new Size(40, 60)), ((Line)h.El(l.NodeID)).TextLocation);
                 Assert.Equal(new Point(100, 150), ((Line)h.El(l.NodeID)).BeginPoint);
+                Assert.Empty(((Panel)h.Get("panel3")).Controls.OfType<Label>());
             }
         }
 
@@ -276,7 +277,37 @@ namespace Tests
         }
 
         [Fact]
-        public void HistoryPanel_RisesFromTheControlsOwnBottomEdge()
+        public void OpeningAFlowWithOtherTypesInItsBinaryProperties_IsRefused()
+        {
+            using (LayerTestHost h = new LayerTestHost())
+            {
+                h.Connect(h.Of(NodeType.FreeSend), h.Draw(4, new Point(60, 200)));
+                string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+                MemoryStream other = new MemoryStream();
+                new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(other, new System.Text.StringBuilder("x"));
+                try
+                {
+                    Assert.True(h.Layer.SaveWorkFlow(file));
+                    string xml = File.ReadAllText(file);
+                    // 线的端点由 WorkFlowManager 读，步骤的转移列表由 ProcessDefinition 读
+                    foreach (string name in new[] { "EndPoints", "TransitionList" })
+                    {
+                        System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+                        doc.LoadXml(xml);
+                        doc.SelectSingleNode("//" + name).InnerText = Convert.ToBase64String(other.ToArray());
+                        doc.Save(file);
+                        Assert.Throws<System.Runtime.Serialization.SerializationException>(() => h.Pd.LoadFromFile(file));
+                    }
+                }
+                finally
+                {
+                    File.Delete(file);
+                }
+            }
+        }
+
+        [Fact]
+        public void HistoryPanel_RisesFromTheControlsOwnBottomEdge_AndOpensAVersionUnderItsWatermark()
         {
             using (LayerTestHost h = new LayerTestHost())
             {
@@ -292,6 +323,24 @@ namespace Tests
                 Size client = h.Layer.ClientSize;
                 Assert.Equal(new Rectangle(0, client.Height - 100, client.Width, 100), ((Panel)h.Get("panel5")).Bounds);
                 Assert.Equal(2, ((ListView)h.Get("listView1")).Items.Count);
+
+                // 打开一个版本：画出历史水印和流程（工作目录不可写也一样），新建流程后不再有水印
+                ((ListView)h.Get("listView1")).Items[0].Selected = true;
+                Rectangle empty = new Rectangle(400, 150, 100, 100), start = h.Of(NodeType.FreeSend).ShapeRealBounds;
+                string cwd = Environment.CurrentDirectory;
+                Environment.CurrentDirectory = "/proc";
+                try
+                {
+                    h.Call("OpenHistoryItem_Click", null, EventArgs.Empty);
+                    Assert.NotEqual(0, Ink(h, empty));
+                    Assert.NotEqual(0, Ink(h, start));
+                }
+                finally
+                {
+                    Environment.CurrentDirectory = cwd;
+                }
+                h.Layer.ClearWorkFlow();
+                Assert.Equal(0, Ink(h, empty));
             }
         }
 

@@ -125,6 +125,30 @@ namespace Tests
         }
 
         [Fact]
+        public void StepsFeedingOneJoin_EachGetTheNextStepOnce_AndLoseItWithTheJoinsLine()
+        {
+            using (LayerTestHost h = new LayerTestHost())
+            {
+                BaseShape a = h.Draw(4, new Point(60, 150)), b = h.Draw(4, new Point(300, 150));
+                BaseShape join = h.Draw(3, new Point(180, 330)), c = h.Draw(5, new Point(180, 480));
+                h.Connect(a, join);
+                h.Connect(a, join);
+                h.Connect(b, join);
+                Line l = (Line)h.El(h.Pd.GraphRelation.Keys.Single(k => h.Pd.GraphRelation[k].GetLineJoints(k)[0] == join.NodeID));
+                h.Drag(l.EndPoint, new Point(c.Center.X, c.Location.Y + 5));
+                Func<BaseShape, string[]> next = s => ((RealNode)h.Pd.GraphNode[s.NodeID]).TransitionList.Nodes.Select(n => n.Name).ToArray();
+                Assert.Equal(new[] { c.NodeID.ToString() }, next(a));
+                Assert.Equal(new[] { c.NodeID.ToString() }, next(b));
+
+                l = (Line)h.El(l.NodeID);
+                h.Click(new Point((l.BeginPoint.X + l.EndPoint.X) / 2, (l.BeginPoint.Y + l.EndPoint.Y) / 2));
+                Assert.True(h.Key(Keys.Delete));
+                Assert.Empty(next(a));
+                Assert.Empty(next(b));
+            }
+        }
+
+        [Fact]
         public void DraggingBendPointsAndCtrlArrows()
         {
             using (LayerTestHost h = new LayerTestHost())

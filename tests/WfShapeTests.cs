@@ -52,6 +52,16 @@ namespace Tests
         }
 
         [Fact]
+        public void LineClone_KeepsItsPointsWhenTheOriginalMoves()
+        {
+            Line l = Bent();
+            Line c = (Line)l.Clone();
+            l.Offset(P(10, 10), P(20, 30), OffsetMode.Whole);
+            Assert.Equal("10,10 110,10 110,110", Points(c));
+            Assert.Equal(new[] { P(60, 10), P(110, 60) }, c.ExtraPoints);
+        }
+
+        [Fact]
         public void ShapeHitTestAndOffset()
         {
             Shape s = new Shape();

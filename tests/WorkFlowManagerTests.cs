@@ -96,6 +96,23 @@ namespace Tests
         }
 
         [Fact]
+        public void DraggingALineEndOrASplit_MovesOnceAndChecksEachLineOnItsOwn()
+        {
+            // 在手柄范围内拖动线的终点：只移动一次
+            Guid free = m_Wfm.CreateShape(-1, 500, 300);
+            Point src = ((Line)El(free)).EndPoint, dst = Point.Add(src, new Size(2, 1));
+            Assert.Equal(dst, ((Line)m_Wfm.CreateTempLine(free, CursorLocation.EndPoint, src, dst, Keys.None)[free]).EndPoint);
+
+            // 分支拖到空闲线的终点上：前面一条从单步出发的线不影响这条线的检查
+            Guid split = m_Wfm.CreateShape((int)NodeType.SourceMailed, 250, 600);
+            m_Wfm.DeleteFlowChart(new List<Guid> { m_Pd.GraphRelation.Keys.Single(k => Joints(k)[1] == split) }, false);
+            Guid task = m_Wfm.CreateShape((int)NodeType.Task, 100, 100);
+            Guid tl = m_Wfm.CreateShape(-1, 162, 130), l = m_Wfm.CreateShape(-1, 700, 300);
+            DragShape(split, Point.Add(((Line)El(l)).EndPoint, new Size(0, 5)));
+            Assert.Equal(new[] { task, split }, new[] { Joints(tl)[0], Joints(l)[1] });
+        }
+
+        [Fact]
         public void CheckResponseRestriction_KeepsSplitsAfterTaskAndDecisionOff()
         {
             Guid task = m_Wfm.CreateShape((int)NodeType.Task, 100, 100);
@@ -143,6 +160,23 @@ namespace Tests
         }
 
         [Fact]
+        public void TwoLinesFromAStepIntoOneJoin_KeepTheirNextStep()
+        {
+            Guid a = m_Wfm.CreateShape(3, 50, 150), c = m_Wfm.CreateShape(5, 50, 600);
+            Guid join = m_Wfm.CreateShape((int)NodeType.TargetMailed, 50, 400);
+            Point top = new Point(El(join).Center.X, El(join).Location.Y + 5);
+            Guid l1 = m_Wfm.CreateShape(-1, 112, 180), l2 = m_Wfm.CreateShape(-1, 112, 180);
+            DragEnd(l1, top);
+            DragEnd(l2, top);
+            DragEnd(m_Pd.GraphRelation.Keys.Single(k => Joints(k)[0] == join), new Point(El(c).Center.X, El(c).Location.Y + 5));
+            Assert.Equal(new[] { a, join, a, join }, Joints(l1).Concat(Joints(l2)));
+
+            Next(a, c);
+            Assert.Equal(new[] { a, join, a, join }, Joints(l1).Concat(Joints(l2)));
+            Assert.Equal(1, El(c).InCount);
+        }
+
+        [Fact]
         public void NewElements_TakeTheSmallestFreeNumberOfTheirKind()
         {
             Assert.Equal(new[] { "start1", "end1" }, m_Pd.GraphElement.Values.Select(s => s.Name));
@@ -160,6 +194,14 @@ namespace Tests
             Assert.Equal("state3", copy.Name);
             Assert.NotEqual(s2, copy.NodeID);
             Assert.Equal("state3", m_Pd.GraphNode[copy.NodeID].Name);
+
+            // 剪切后粘贴：原图元的连接关系随之去掉，相连图元的出入度减少
+            Guid l = m_Wfm.CreateShape(-1, 312, 65);
+            DragEnd(l, new Point(El(s2).Center.X, El(s2).Location.Y + 5));
+            m_Wfm.PasteShape(new Dictionary<Guid, BaseShape> { { s2, El(s2).Clone() } }, true);
+            Assert.False(m_Pd.GraphElement.ContainsKey(s2));
+            Assert.Equal(new[] { Of(NodeType.FreeSend), Guid.Empty }, Joints(l));
+            Assert.Equal(0, El(l).OutCount);
         }
 
         [Fact]

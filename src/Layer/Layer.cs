@@ -3130,7 +3130,7 @@ namespace Layer
         public System.Drawing.Image BuildWatermark(string rMarkText)
         {
             //原图  
-            System.Drawing.Image i = new Bitmap(global::Layer.Properties.Resources.History);
+            System.Drawing.Image i = global::Layer.Properties.Resources.History;
             int width = i.Width;
             int height = i.Height;
             Bitmap p = new Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
