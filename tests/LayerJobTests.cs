@@ -420,6 +420,20 @@ namespace Tests
                 Assert.Equal(new[] { "txtApplicant", "cboDept" }, listed);
                 DataTable kept = ((RealNode)h.Pd.GraphNode[step]).PropSetting.PropTable;
                 Assert.Equal(new[] { false, true }, kept.Rows.Cast<DataRow>().Select(r => (bool)r["Required"]));
+
+                // 文件中的控件设置读回来不变
+                string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+                try
+                {
+                    Assert.True(h.Layer.SaveWorkFlow(file));
+                    h.Pd.LoadFromFile(file);
+                }
+                finally
+                {
+                    File.Delete(file);
+                }
+                kept = ((RealNode)h.Pd.GraphNode[step]).PropSetting.PropTable;
+                Assert.Equal(new[] { false, true }, kept.Rows.Cast<DataRow>().Select(r => (bool)r["Required"]));
             }
         }
     }
