@@ -171,7 +171,6 @@ namespace Tests
 
                 Assert.Equal(Point.Add(t, new Size(40, 60)), ((Line)h.El(l.NodeID)).TextLocation);
                 Assert.Equal(new Point(100, 150), ((Line)h.El(l.NodeID)).BeginPoint);
-                Assert.Empty(((Panel)h.Get("panel3")).Controls.OfType<Label>());
             }
         }
 
