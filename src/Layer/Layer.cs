@@ -3226,8 +3226,9 @@ new float[]{0.0f, 0.0f, 0.0f, 0.0f, 1.0F}
             StrFormat.Dispose();
             ImgAttrib.Dispose();
             p.Dispose();
-            if (!System.IO.File.Exists(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "b.jpg")))
-                i.Save(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "b.jpg"), System.Drawing.Imaging.ImageFormat.Jpeg);
+            string markFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "b.jpg");
+            if (!System.IO.File.Exists(markFile))
+                i.Save(markFile, System.Drawing.Imaging.ImageFormat.Jpeg);
             i2.Dispose(); p = null;
             return i;
         }
