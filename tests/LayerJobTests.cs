@@ -78,9 +78,14 @@ namespace Tests
                 Assert.Equal(1, h.El(step.NodeID).InCount);
                 Assert.Equal(step.Location, h.El(step.NodeID).Location);
 
+                // 重做删去选中的步骤后，宿主显示的是画布而不是已删去的步骤
+                object shown = null;
+                h.Layer.SelectedShapeChanged += (s, o, m) => shown = o;
+                h.Click(step.Center);
                 Menu(h, "Redo");
                 Assert.False(h.Pd.GraphElement.ContainsKey(step.NodeID));
                 Assert.Equal(0, h.El(l.NodeID).OutCount);
+                Assert.Same(h.Get("m_DrawCanvas"), shown);
             }
         }
 
@@ -186,6 +191,7 @@ namespace Tests
                 ((Line)h.El(l.NodeID)).TextLocation = new Point(200, 120);
                 global::Layer.DrawCanvas dc = (global::Layer.DrawCanvas)h.Get("m_DrawCanvas");
                 dc.BackColor = Color.LightYellow;
+                dc.FreeSet.FreeNode = new Node[] { new RealNode(h.Pd, Guid.NewGuid(), "free", (NodeType)999) };
                 Guid[] ids = h.Pd.GraphElement.Keys.ToArray();
                 try
                 {
@@ -194,6 +200,7 @@ namespace Tests
                     dc.BackColor = Color.White;
                     h.Layer.ClearWorkFlow();
                     Assert.Equal(2, h.Pd.GraphElement.Count);
+                    Assert.False(dc.FreeSet.HasFreeSet);   // 新建的流程不带上一个流程的自由流程
 
                     Assert.True(h.Layer.OpenWorkFlow(file));
                     Assert.Equal(ids, h.Pd.GraphElement.Keys.ToArray());
@@ -220,7 +227,7 @@ namespace Tests
         }
 
         [Fact]
-        public void IsChanged_AndReadOnly()
+        public void IsChanged_ReadOnly_AndOpeningABusinessWithNoDesign()
         {
             using (LayerTestHost h = new LayerTestHost())
             {
@@ -242,6 +249,13 @@ namespace Tests
                 Assert.False(p3.Enabled);
                 h.Layer.ReadOnly = false;
                 Assert.True(p3.Enabled);
+
+                // 尚无设计的业务打开为新流程，不带上一个流程的自由流程
+                global::Layer.DrawCanvas dc = (global::Layer.DrawCanvas)h.Get("m_DrawCanvas");
+                dc.FreeSet.FreeNode = new Node[] { new RealNode(h.Pd, Guid.NewGuid(), "free", (NodeType)999) };
+                h.Layer.ywID = Guid.NewGuid();
+                Assert.True(h.Layer.OpenWorkFlow());
+                Assert.False(dc.FreeSet.HasFreeSet);
             }
         }
 
@@ -323,8 +337,11 @@ namespace Tests
                 Assert.Equal(new Rectangle(0, client.Height - 100, client.Width, 100), ((Panel)h.Get("panel5")).Bounds);
                 Assert.Equal(2, ((ListView)h.Get("listView1")).Items.Count);
 
-                // 打开一个版本：画出历史水印和流程（工作目录不可写也一样），新建流程后不再有水印
-                ((ListView)h.Get("listView1")).Items[0].Selected = true;
+                // 打开一个版本（新画的步骤还选着）：画出历史水印和流程（工作目录不可写也一样），
+                // 右键菜单照常弹出；版本列表里不选任何行时流程照样画出；新建流程后不再有水印
+                ListView list = (ListView)h.Get("listView1");
+                list.Items[0].Selected = true;
+                h.Draw(4, new Point(300, 400));
                 Rectangle empty = new Rectangle(400, 150, 100, 100), start = h.Of(NodeType.FreeSend).ShapeRealBounds;
                 string cwd = Environment.CurrentDirectory;
                 Environment.CurrentDirectory = "/proc";
@@ -338,6 +355,10 @@ namespace Tests
                 {
                     Environment.CurrentDirectory = cwd;
                 }
+                h.Down(new Point(600, 300), MouseButtons.Right);
+                ((ContextMenuStrip)h.Get("contextMenuStrip1")).Close();
+                list.Items[0].Selected = false;
+                Assert.NotEqual(0, Ink(h, start));
                 h.Layer.ClearWorkFlow();
                 Assert.Equal(0, Ink(h, empty));
             }
@@ -385,10 +406,15 @@ namespace Tests
                 SetFill(h, grid, step, "EndColor", Color.Yellow);
                 Assert.Equal(Color.Yellow, ((Shape)h.El(step)).GraphColor.EndColor);
 
-                // 撤销恢复的（打开时的）步骤同样
+                // 撤销恢复的（打开时的）步骤同样；撤销后属性表显示画布，不再留着撤销前的步骤对象
                 Assert.True(h.Key(Keys.Control | Keys.Z));
+                Assert.Same(h.Get("m_DrawCanvas"), grid.SelectedObject);
                 SetFill(h, grid, step, "BeginColor", Color.Red);
                 Assert.Equal(Color.Red, ((Shape)h.El(step)).GraphColor.BeginColor);
+
+                // 新建后属性表同样显示画布
+                h.Layer.ClearWorkFlow();
+                Assert.Same(h.Get("m_DrawCanvas"), grid.SelectedObject);
             }
         }
 

@@ -851,6 +851,9 @@ namespace Layer
             m_ClickGuid = Guid.Empty;
             m_CanMove = false;
             InitializeWorkFlow();
+            m_DrawCanvas.FreeSet.FreeNode = new WorkFlowDefinition.Node[0];
+            pictureBox1.Visible = false;
+            OnSelectedShapeChanged(m_DrawCanvas, m_DrawCanvas.Name);
             this.panel3.Invalidate();
         }
 
@@ -868,10 +871,12 @@ namespace Layer
                 m_IsHistory = false;
                 m_OldFdc = m_DrawCanvas.GetHashCode();
                 // An empty loaded flow is seeded with the default start layout so the canvas is
-                // never blank after opening.
+                // never blank after opening, and keeps no free-send set of the previous flow.
                 if (pd.GraphElement.Count == 0)
                 {
                     InitializeWorkFlow();
+                    m_DrawCanvas.FreeSet.FreeNode = new WorkFlowDefinition.Node[0];
+                    pictureBox1.Visible = false;
                 }
                 m_MultiSelShapeList.Clear();
                 OnWorkFlowChanged(EventArgs.Empty);
@@ -2872,6 +2877,7 @@ namespace Layer
             m_ClickGuid = Guid.Empty;
             m_CanMove = false;
             wfm.Redo();
+            OnSelectedShapeChanged(m_DrawCanvas, m_DrawCanvas.Name);
         }
 
         /// <summary>
@@ -2906,9 +2912,9 @@ namespace Layer
                 if (m_IsHistory)
                 {
                     string strHistoryLabel = "历史版本";
-                    // The watermark text is read from the first selected history row, so at least
-                    // one history row must be selected whenever m_IsHistory is true.
-                    if (listView1.SelectedItems[0].Tag != null)
+                    // The watermark text is read from the first selected history row; with no row
+                    // selected the plain label is used.
+                    if (listView1.SelectedItems.Count > 0 && listView1.SelectedItems[0].Tag != null)
                     {
                         strHistoryLabel = "提交人:" + (listView1.SelectedItems[0].Tag as DataRow)["Operator"].ToString() + Environment.NewLine;
                         strHistoryLabel += " 提交时间:" + (listView1.SelectedItems[0].Tag as DataRow)["SysDate"].ToString() + Environment.NewLine;
@@ -3403,6 +3409,7 @@ new float[]{0.0f, 0.0f, 0.0f, 0.0f, 1.0F}
             m_ClickGuid = Guid.Empty;
             m_CanMove = false;
             wfm.Undo();
+            OnSelectedShapeChanged(m_DrawCanvas, m_DrawCanvas.Name);
         }
 
         private void AlignCenterShapes(List<Guid> listAlignShapes, int orientation)
@@ -3796,6 +3803,8 @@ new float[]{0.0f, 0.0f, 0.0f, 0.0f, 1.0F}
             // selected version.
             m_IsHistory = true;
             this.pd.LoadFromDb((listView1.SelectedItems[0].Tag as DataRow)["VersionID"].ToString());
+            m_MultiSelShapeList.Clear();
+            OnSelectedShapeChanged(m_DrawCanvas, m_DrawCanvas.Name);
         }
 
         private void UseItem_Click(object sender, EventArgs e)
