@@ -341,7 +341,7 @@ namespace Layer
             {
                 switch (lineCL)//判断光标位置,选择移动方式
                 {
-                    case CursorLocation.LineBody:
+                    case CursorLocation.LinePoint:
                         tempPoint = line.Clone();
                         if (m_ProcDef.GraphRelation.ContainsKey(guid))
                         {
@@ -360,7 +360,7 @@ namespace Layer
                         }
                         adShapeTable.Add(guid, tempPoint);
                         break;
-                    case CursorLocation.LineEnd:
+                    case CursorLocation.BeginPoint:
                         tempPoint = line.Clone();
                         if (key == Keys.Shift)
                         {
@@ -372,7 +372,7 @@ namespace Layer
                         }
                         adShapeTable.Add(guid, tempPoint);
                         break;
-                    case CursorLocation.LineStart:
+                    case CursorLocation.EndPoint:
                         tempPoint = line.Clone();
                         if (key == Keys.Shift)
                         {
@@ -387,7 +387,7 @@ namespace Layer
                     default:
                         //do nothing
                         break;
-                    case CursorLocation.ShapeCenter:
+                    case CursorLocation.PointLocation:
                         tempPoint = line.Clone();
                         tempPoint.Offset(pfSrc, pfDst, OffsetMode.LineFixLength);
                         adShapeTable.Add(guid, tempPoint);
@@ -521,7 +521,7 @@ namespace Layer
             //光标可能的位置有：连线的开始端点、连线的线身、连线的结束端点
             switch (CL)
             {
-                case CursorLocation.LineBody:
+                case CursorLocation.LinePoint:
                     //线体的移动方式：
                     //从自由移动到固定移动（或者从固定移动到自由移动）
                     //从自由到自由移动
@@ -541,7 +541,7 @@ namespace Layer
                         AdjustLineFreeEndPoint(lbs, guid, ref relation,isCreateCondition, om);
                     }
                     break;
-                case CursorLocation.LineEnd:
+                case CursorLocation.BeginPoint:
                     //判断起点是否为固定点
                     if (relation.Contains(guid, 0))
                     {
@@ -552,7 +552,7 @@ namespace Layer
                         AdjustLineFreeBeginPoint(lbs, guid, ref relation,isCreateCondition, om);
                     }
                     break;
-                case CursorLocation.LineStart:
+                case CursorLocation.EndPoint:
                     if (relation.Contains(guid, 1))
                     {
                         AdjustLineFixEndPoint(lbs, guid, ref relation,isCreateCondition, om);

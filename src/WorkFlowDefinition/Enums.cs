@@ -3,7 +3,7 @@ namespace WorkFlowDefinition
     #region 枚举与常量
 
     /// <summary>
-    /// 光标所处的位置。WorkFlowManager 使用的名称是别名。
+    /// 光标所处的位置
     /// </summary>
     public enum CursorLocation
     {
@@ -30,23 +30,7 @@ namespace WorkFlowDefinition
         /// <summary>
         /// 图形内部
         /// </summary>
-        MoveShape = 5,
-        /// <summary>
-        /// 线身（别名）
-        /// </summary>
-        LineBody = LinePoint,
-        /// <summary>
-        /// 处理线的起点的分支（别名）
-        /// </summary>
-        LineEnd = BeginPoint,
-        /// <summary>
-        /// 处理线的终点的分支（别名）
-        /// </summary>
-        LineStart = EndPoint,
-        /// <summary>
-        /// 线的中间拐点（别名）
-        /// </summary>
-        ShapeCenter = PointLocation
+        MoveShape = 5
     }
 
     /// <summary>
