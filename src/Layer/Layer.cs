@@ -1217,26 +1217,22 @@ namespace Layer
         /// <returns></returns>
         protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
         {
-            // Keys.LButton|RButton|MButton|Space|Control is Ctrl+Right arrow, because Keys.Right
-            // (0x27) is the OR of those bits. The next three tests match Ctrl+Left (0x25), Ctrl+Up
-            // (0x26) and Ctrl+Down (0x28, Back|Space) the same way, so the order of the flags does
-            // not matter but the exact set does.
-            if (keyData == (Keys.LButton | Keys.RButton | Keys.MButton | Keys.Space | Keys.Control))
+            if (keyData == (Keys.Right | Keys.Control))
             {
                 MoveShape(Direction.Right);
                 return true;
             }
-            if (keyData == (Keys.LButton | Keys.MButton | Keys.Space | Keys.Control))
+            if (keyData == (Keys.Left | Keys.Control))
             {
                 MoveShape(Direction.Left);
                 return true;
             }
-            if (keyData == (Keys.RButton | Keys.MButton | Keys.Space | Keys.Control))
+            if (keyData == (Keys.Up | Keys.Control))
             {
                 MoveShape(Direction.Up);
                 return true;
             }
-            if (keyData == (Keys.Back | Keys.Space | Keys.Control))
+            if (keyData == (Keys.Down | Keys.Control))
             {
                 MoveShape(Direction.Down);
                 return true;
