@@ -609,7 +609,7 @@ namespace Layer
                         if (m_MultiSelShapeList != null && m_TmpShapeTable != null && m_MultiSelShapeList.Count > 0)
                         {
                             //当为移动时
-                            if (m_MoveType == 0)
+                            if (m_MoveType == (int)WorkFlowDefinition.ShapeMoveType.Move)
                             {
                                 // Only a real move commits the temporary shapes; after it the
                                 // start area and start mouse point are reset so the next drag
@@ -618,7 +618,7 @@ namespace Layer
                                 this.m_orgMove = Rectangle.Empty;
                                 this.m_BeginMoveMouse = Point.Empty;
                             }
-                            else if (m_MoveType == 1)
+                            else if (m_MoveType == (int)WorkFlowDefinition.ShapeMoveType.Copy)
                             {
                                 // A Ctrl drag commits the temporary clones as new shapes and
                                 // leaves the originals where they were.
@@ -3090,7 +3090,7 @@ namespace Layer
                 List<WorkFlowDefinition.CrossPoint> cps = this.GetAllCrossPoints();
                 foreach (WorkFlowDefinition.CrossPoint cp in cps)
                 {
-                    DrawCrossPoint(graph, cp, 5);
+                    DrawCrossPoint(graph, cp, WorkFlowDefinition.Line.CrossRadius);
                 }
             }
             graph.Dispose();
@@ -3148,7 +3148,7 @@ namespace Layer
             int[] sizes = new int[] { 16, 14, 12, 10, 8, 6, 4 };
             System.Drawing.Font crFont = null;
             System.Drawing.SizeF crSize = new System.Drawing.SizeF();
-            for (int i1 = 0; i1 < 7; i1++)
+            for (int i1 = 0; i1 < sizes.Length; i1++)
             {
                 if (crFont != null)
                     crFont.Dispose();

@@ -136,18 +136,18 @@ namespace Layer
                     //调整线条的坐标
                     AdjustNewLineCoordinate(guid);
                     break;
-                case 0:
+                case (int)NodeType.FreeSend:
                     guid = CreateStart(nType, orginX, orginY, DefShapeSize.StartSize);
                     break;
-                case 1:
+                case (int)NodeType.SourceMailed:
                     guid = CreateSplit(nType, orginX, orginY, DefShapeSize.SplitSize);
                     AppendSplitLine(guid);
                     break;
-                case 2:
+                case (int)NodeType.TargetMailed:
                     guid = CreateJoin(nType, orginX, orginY,DefShapeSize.JoinSize);
                     AppendJoinLine(guid);
                     break;
-                case 14:
+                case (int)NodeType.Completed:
                     guid = CreateEnd(nType, orginX, orginY, DefShapeSize.EndSize);
                     break;
                 default:
@@ -529,21 +529,21 @@ namespace Layer
                     om = OffsetMode.Normal;
                     result = false;
                     //判断起点是否为固定点
-                    if (!relation.Contains(guid, 0))
+                    if (!relation.Contains(guid, ConnectPoint.BeginPoint))
                     {
                         result = AdjustLineFreeBeginPoint(lbs, guid, ref relation,
                             isCreateCondition, om);
                     }
                     //要求起点要么是自由移动，要么是固定移动
                     //如果起点是自由移动，那么要求结束点也是自由移动
-                    if (!result && !relation.Contains(guid, 1))
+                    if (!result && !relation.Contains(guid, ConnectPoint.EndPoint))
                     {
                         AdjustLineFreeEndPoint(lbs, guid, ref relation,isCreateCondition, om);
                     }
                     break;
                 case CursorLocation.BeginPoint:
                     //判断起点是否为固定点
-                    if (relation.Contains(guid, 0))
+                    if (relation.Contains(guid, ConnectPoint.BeginPoint))
                     {
                         AdjustLineFixBeginPoint(lbs, guid, ref relation,isCreateCondition, om);
                     }
@@ -553,7 +553,7 @@ namespace Layer
                     }
                     break;
                 case CursorLocation.EndPoint:
-                    if (relation.Contains(guid, 1))
+                    if (relation.Contains(guid, ConnectPoint.EndPoint))
                     {
                         AdjustLineFixEndPoint(lbs, guid, ref relation,isCreateCondition, om);
                     }
@@ -759,7 +759,7 @@ namespace Layer
                                 Joint joint = m_ProcDef.GraphRelation[lineGuid].Find(lineGuid, guid);
                                 if (joint != default(Joint))
                                 {
-                                    if (joint.LinePort == 0)
+                                    if (joint.LinePort == ConnectPoint.BeginPoint)
                                     {
                                         m_ProcDef.GraphElement[lineGuid].InCount = 0;
                                     }
@@ -843,7 +843,7 @@ namespace Layer
                         Joint joint = m_ProcDef.GraphRelation[lineGuid].Find(lineGuid, guid);
                         if (joint != default(Joint))
                         {
-                            if (joint.LinePort == 1)
+                            if (joint.LinePort == ConnectPoint.EndPoint)
                             {
                                 if (!relationedGuid.Contains(lineGuid))
                                 {
@@ -859,7 +859,7 @@ namespace Layer
             {
                 if (m_ProcDef.GraphRelation[guid].Count == 2)
                 {
-                    Joint joint = m_ProcDef.GraphRelation[guid].Find(guid, 0);
+                    Joint joint = m_ProcDef.GraphRelation[guid].Find(guid, ConnectPoint.BeginPoint);
                     if (joint != default(Joint))
                     {
                         rArr.Add(joint.ShapeID);
@@ -880,8 +880,8 @@ namespace Layer
             int ex = rect.Left + (rect.Width - DefShapeSize.EndSize.Width) / 2;
             int ey = sy + 400;
 
-            CreateStart(0, sx, sy, DefShapeSize.StartSize);
-            CreateEnd(14, ex, ey, DefShapeSize.EndSize);
+            CreateStart((int)NodeType.FreeSend, sx, sy, DefShapeSize.StartSize);
+            CreateEnd((int)NodeType.Completed, ex, ey, DefShapeSize.EndSize);
         }
         #endregion
         #region 显示流程图相关的方法——恢复之前操作或之后的操作
@@ -1790,10 +1790,10 @@ namespace Layer
             foreach (Guid lineID in m_ProcDef.GraphRelation.Keys)
             {
                 Relation relation = m_ProcDef.GraphRelation[lineID];
-                int startIndex = relation.FindIndex(lineID, 0);
+                int startIndex = relation.FindIndex(lineID, ConnectPoint.BeginPoint);
                 if (startIndex > -1 && relation[startIndex].ShapeID == guid)
                 {
-                    int endIndex = relation.FindIndex(lineID, 1);
+                    int endIndex = relation.FindIndex(lineID, ConnectPoint.EndPoint);
 
                     if (endIndex > -1)
                     {
@@ -1823,10 +1823,10 @@ namespace Layer
             foreach (Guid lineID in m_ProcDef.GraphRelation.Keys)
             {
                 Relation relation = m_ProcDef.GraphRelation[lineID];
-                int startIndex = relation.FindIndex(lineID, 0);
+                int startIndex = relation.FindIndex(lineID, ConnectPoint.BeginPoint);
                 if (startIndex > -1 && relation[startIndex].ShapeID == guid)
                 {
-                    int endIndex = relation.FindIndex(lineID, 1);
+                    int endIndex = relation.FindIndex(lineID, ConnectPoint.EndPoint);
                     if (endIndex > -1)
                     {
                         Guid destGuid = relation[endIndex].ShapeID;
@@ -1886,7 +1886,7 @@ namespace Layer
         private Guid InsertSplitNode(Guid nodeID)
         {
             //1.按照分支节点的定义创建一个分支节点
-            int type = 1;
+            int type = (int)NodeType.SourceMailed;
             int x = m_ProcDef.GraphElement[nodeID].LeftD;
             int y = m_ProcDef.GraphElement[nodeID].TopD + m_ProcDef.GraphElement[nodeID].Height + 50;
             Size size = DefShapeSize.SplitSize;
@@ -1904,7 +1904,7 @@ namespace Layer
         /// <returns></returns>
         private Guid InsertJoinNode(Guid nodeID)
         {
-            int type = 2;
+            int type = (int)NodeType.TargetMailed;
             Size sz = DefShapeSize.JoinSize;
             int x = m_ProcDef.GraphElement[nodeID].LeftD;
             int y = m_ProcDef.GraphElement[nodeID].TopD - sz.Height - 50;
@@ -2205,7 +2205,7 @@ namespace Layer
 
             //加载连接关联
             Guid switchGuid = Guid.Empty;
-            Joint jn = relation.Find(guid, 1);
+            Joint jn = relation.Find(guid, ConnectPoint.EndPoint);
             if (jn != default(Joint))
             {
                 switchGuid = jn.ShapeID;
@@ -2248,7 +2248,7 @@ namespace Layer
         {
             Point p1, p2;
             Guid inSwitchGuid = Guid.Empty;
-            Joint jn = relation.Find(guid, 0);
+            Joint jn = relation.Find(guid, ConnectPoint.BeginPoint);
             if (jn != default(Joint))
             {
                 inSwitchGuid = jn.ShapeID;
@@ -2289,7 +2289,7 @@ namespace Layer
             Point p2 = Point.Empty;
 
             Guid[] arrGuid = relation.GetLineJoints(guid);
-            int index = relation.FindIndex(guid, 0);
+            int index = relation.FindIndex(guid, ConnectPoint.BeginPoint);
             bool result = false;
             int beginIndex = -1;
             foreach (Guid id0 in m_ProcDef.GraphElement.Keys)
@@ -2357,7 +2357,7 @@ namespace Layer
             Point p2 = Point.Empty;
 
             Guid[] arrGuid = relation.GetLineJoints(guid);
-            int index = relation.FindIndex(guid, 1);
+            int index = relation.FindIndex(guid, ConnectPoint.EndPoint);
             bool result = false;
             int beginIndex = -1;
             foreach (Guid id0 in m_ProcDef.GraphElement.Keys)

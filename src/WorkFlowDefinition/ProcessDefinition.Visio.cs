@@ -333,15 +333,15 @@ namespace WorkFlowDefinition
         /// </summary>
         private static ShapeStyle VisioStepStyle(int drawStyle)
         {
-            switch (drawStyle)
+            switch ((NodeType)drawStyle)
             {
-                case 0:
+                case NodeType.FreeSend:
                     return ShapeStyle.Start;
-                case 1:
+                case NodeType.SourceMailed:
                     return ShapeStyle.Split;
-                case 2:
+                case NodeType.TargetMailed:
                     return ShapeStyle.Join;
-                case 14:
+                case NodeType.Completed:
                     return ShapeStyle.End;
                 default:
                     return ShapeStyle.State;

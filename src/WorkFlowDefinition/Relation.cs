@@ -92,7 +92,7 @@ namespace WorkFlowDefinition
         /// </summary>
         public Guid[] GetLineJoints(Guid lineID)
         {
-            Joint b = Find(lineID, 0), e = Find(lineID, 1);
+            Joint b = Find(lineID, ConnectPoint.BeginPoint), e = Find(lineID, ConnectPoint.EndPoint);
             return new Guid[] { b == null ? Guid.Empty : b.ShapeID, e == null ? Guid.Empty : e.ShapeID };
         }
     }
