@@ -179,20 +179,20 @@ namespace Layer
             switch (nStepstyle)
             {
                 case (int)ShapeStyle.Line:
-                    string pt4 = PropTables["EndPoints"].ToString();
-                    MemoryStream ms4 = new MemoryStream(Convert.FromBase64String(pt4));
-                    BinaryFormatter bf4 = new BinaryFormatter();
-                    bf4.Binder = new FlowDataBinder();
-                    object pt5 = bf4.Deserialize(ms4);
-                    ms4.Close();
+                    string pt = PropTables["EndPoints"].ToString();
+                    MemoryStream ms = new MemoryStream(Convert.FromBase64String(pt));
+                    BinaryFormatter bf = new BinaryFormatter();
+                    bf.Binder = new FlowDataBinder();
+                    object points = bf.Deserialize(ms);
+                    ms.Close();
                     List<Point> lp = new List<Point>();
-                    if (pt5 is List<Point>)
+                    if (points is List<Point>)
                     {
-                        lp = (List<Point>)pt5;
+                        lp = (List<Point>)points;
                     }
-                    else if (pt5 is List<PointF>)
+                    else if (points is List<PointF>)
                     {
-                        List<PointF> lpf = (List<PointF>)pt5;
+                        List<PointF> lpf = (List<PointF>)points;
                         lp = lpf.ConvertAll<Point>(new Converter<PointF, Point>(PointFToPoint));
                     }
                     graphElem = LoadLine(lp);
@@ -257,13 +257,13 @@ namespace Layer
                     }
                     else
                     {
-                        System.Reflection.PropertyInfo pppp = graphElem.GetType().GetProperty(key);
-                        if (pppp != null)
+                        System.Reflection.PropertyInfo propInfo = graphElem.GetType().GetProperty(key);
+                        if (propInfo != null)
                         {
-                            if (pppp.CanWrite)
+                            if (propInfo.CanWrite)
                             {
-                                TypeConverter tp = TypeDescriptor.GetConverter(pppp.PropertyType);
-                                pppp.SetValue(graphElem, tp.ConvertFrom(PropTables[key].ToString()), null);
+                                TypeConverter tp = TypeDescriptor.GetConverter(propInfo.PropertyType);
+                                propInfo.SetValue(graphElem, tp.ConvertFrom(PropTables[key].ToString()), null);
                             }
                         }
                     }
@@ -335,62 +335,62 @@ namespace Layer
         {
             Dictionary<Guid, BaseShape> adShapeTable = new Dictionary<Guid, BaseShape>();
             //1.创建一条临时线段用于展示
-            BaseShape tempPoint = null;
+            BaseShape tempShape = null;
             Line line = m_ProcDef.GraphElement[guid] as Line;
             if (line != null)
             {
                 switch (lineCL)//判断光标位置,选择移动方式
                 {
                     case CursorLocation.LinePoint:
-                        tempPoint = line.Clone();
+                        tempShape = line.Clone();
                         if (m_ProcDef.GraphRelation.ContainsKey(guid))
                         {
                             if (key == Keys.Shift)
                             {
-                                tempPoint.Offset(pfSrc, pfDst, OffsetMode.LineFixBeginPointsLength);
+                                tempShape.Offset(pfSrc, pfDst, OffsetMode.LineFixBeginPointsLength);
                             }
                             else
                             {
-                                tempPoint.Offset(pfSrc, pfDst, OffsetMode.LineFixEndPointsLength);
+                                tempShape.Offset(pfSrc, pfDst, OffsetMode.LineFixEndPointsLength);
                             }
                         }
                         else
                         {
-                            tempPoint.Offset(pfSrc, pfDst, OffsetMode.Normal);
+                            tempShape.Offset(pfSrc, pfDst, OffsetMode.Normal);
                         }
-                        adShapeTable.Add(guid, tempPoint);
+                        adShapeTable.Add(guid, tempShape);
                         break;
                     case CursorLocation.BeginPoint:
-                        tempPoint = line.Clone();
+                        tempShape = line.Clone();
                         if (key == Keys.Shift)
                         {
-                            tempPoint.Offset(pfSrc, pfDst, OffsetMode.LineFixBeginPoint);
+                            tempShape.Offset(pfSrc, pfDst, OffsetMode.LineFixBeginPoint);
                         }
                         else
                         {
-                            tempPoint.Offset(pfSrc, pfDst, OffsetMode.LineFixEndPoint);
+                            tempShape.Offset(pfSrc, pfDst, OffsetMode.LineFixEndPoint);
                         }
-                        adShapeTable.Add(guid, tempPoint);
+                        adShapeTable.Add(guid, tempShape);
                         break;
                     case CursorLocation.EndPoint:
-                        tempPoint = line.Clone();
+                        tempShape = line.Clone();
                         if (key == Keys.Shift)
                         {
-                            tempPoint.Offset(pfSrc, pfDst, OffsetMode.LineFixBeginPoint);
+                            tempShape.Offset(pfSrc, pfDst, OffsetMode.LineFixBeginPoint);
                         }
                         else
                         {
-                            tempPoint.Offset(pfSrc, pfDst, OffsetMode.LineFixEndPoint);
+                            tempShape.Offset(pfSrc, pfDst, OffsetMode.LineFixEndPoint);
                         }
-                        adShapeTable.Add(guid, tempPoint);
+                        adShapeTable.Add(guid, tempShape);
                         break;
                     default:
                         //do nothing
                         break;
                     case CursorLocation.PointLocation:
-                        tempPoint = line.Clone();
-                        tempPoint.Offset(pfSrc, pfDst, OffsetMode.LineFixLength);
-                        adShapeTable.Add(guid, tempPoint);
+                        tempShape = line.Clone();
+                        tempShape.Offset(pfSrc, pfDst, OffsetMode.LineFixLength);
+                        adShapeTable.Add(guid, tempShape);
                         break;
                 }
             }
@@ -408,7 +408,7 @@ namespace Layer
         public Dictionary<Guid, BaseShape> CreateTempShape(List<Guid> listBaseShape, Point pfSrc, Point pfDst, Keys key)
         {
             Dictionary<Guid, BaseShape> adShapeTable = new Dictionary<Guid, BaseShape>();
-            BaseShape tempPoint = null;
+            BaseShape tempShape = null;
             List<Guid> lineList = new List<Guid>();
             foreach (Guid guid in listBaseShape)
             {
@@ -420,9 +420,9 @@ namespace Layer
                     int offsetY = pfDst.Y - pfSrc.Y;//计算移动的y偏移
 
                     // 对图元本身进行偏移
-                    tempPoint = m_ProcDef.GraphElement[guid].Clone();
-                    tempPoint.Offset(pfSrc, pfDst, OffsetMode.Normal);
-                    adShapeTable.Add(guid, tempPoint);
+                    tempShape = m_ProcDef.GraphElement[guid].Clone();
+                    tempShape.Offset(pfSrc, pfDst, OffsetMode.Normal);
+                    adShapeTable.Add(guid, tempShape);
 
                     Hashtable htLineP = new Hashtable();
                     foreach (Guid lineGuid in m_ProcDef.GraphRelation.Keys)
@@ -477,9 +477,9 @@ namespace Layer
             {
                 if (!adShapeTable.ContainsKey(guid))
                 {
-                    tempPoint = m_ProcDef.GraphElement[guid].Clone();
-                    tempPoint.Offset(pfSrc, pfDst, OffsetMode.Normal);
-                    adShapeTable.Add(guid, tempPoint);
+                    tempShape = m_ProcDef.GraphElement[guid].Clone();
+                    tempShape.Offset(pfSrc, pfDst, OffsetMode.Normal);
+                    adShapeTable.Add(guid, tempShape);
                 }
             }
             return adShapeTable;
@@ -611,15 +611,15 @@ namespace Layer
             { 
                 Guid.Empty , Guid.Empty 
             };
-            foreach (Guid guid1 in m_ProcDef.GraphElement.Keys)
+            foreach (Guid lineGuid in m_ProcDef.GraphElement.Keys)
             {
-                Line line = m_ProcDef.GraphElement[guid1] as Line;
-                if (line != null && !adShapeTable.ContainsKey(guid1))
+                Line line = m_ProcDef.GraphElement[lineGuid] as Line;
+                if (line != null && !adShapeTable.ContainsKey(lineGuid))
                 {
                     //获取图元的端点，为了判断端点标签等级
-                    if (m_ProcDef.GraphRelation.ContainsKey(guid1))
+                    if (m_ProcDef.GraphRelation.ContainsKey(lineGuid))
                     {
-                        EndPoints = m_ProcDef.GraphRelation[guid1].GetLineJoints(guid1);
+                        EndPoints = m_ProcDef.GraphRelation[lineGuid].GetLineJoints(lineGuid);
                     }
                     else
                     {
@@ -1085,18 +1085,18 @@ namespace Layer
             for (int i = 1; i < len; i++)
             {
                 Point point = this.m_ProcDef.GraphElement[shapeGuids[i]].Center;
-                Point point2;
+                Point dstPoint;
                 if (orientation == 0)
                 {
-                    point2 = new Point(start + (i * space), point.Y);
+                    dstPoint = new Point(start + (i * space), point.Y);
                 }
                 else
                 {
-                    point2 = new Point(point.X, start + (i * space));
+                    dstPoint = new Point(point.X, start + (i * space));
                 }
                 shapes.Clear();
                 shapes.Add(shapeGuids[i]);
-                Dictionary<Guid, BaseShape> tmpShapes = CreateTempShape(shapes, point, point2, Keys.None);
+                Dictionary<Guid, BaseShape> tmpShapes = CreateTempShape(shapes, point, dstPoint, Keys.None);
                 this.ReplaceSourceShape(tmpShapes, true);
             }
         }
@@ -1975,8 +1975,8 @@ namespace Layer
             Guid joinID = this.GetVirtualNode(childID, 1);
             if (joinID == Guid.Empty)
             {
-                int mode1 = m_ProcDef.GraphElement[childID].InCount + 1;
-                if (this.IsInsertVirtualNode(childID, mode1, 0))
+                int newInCount = m_ProcDef.GraphElement[childID].InCount + 1;
+                if (this.IsInsertVirtualNode(childID, newInCount, 0))
                 {
                     joinID = InsertJoinNode(childID);
                     if (joinID != Guid.Empty)
@@ -2164,9 +2164,9 @@ namespace Layer
             //1.轮询非线型图元，判断起始端点在图元范围之内的时候进行坐标调整
             //conDef表示连接关系
             Relation conDef = new Relation();
-            foreach (BaseShape bs1 in m_ProcDef.GraphElement.Values)
+            foreach (BaseShape element in m_ProcDef.GraphElement.Values)
             {
-                Shape bs = bs1 as Shape;
+                Shape bs = element as Shape;
                 //如果不是线型图则bs不为null
                 if (bs != null)
                 {
@@ -2184,7 +2184,7 @@ namespace Layer
                         //图元的输出度加一
                         bs.OutCount += 1;
                         //添加关联关系
-                        conDef.Add(new Joint(guid, 0, 0, bs1.NodeID, 1, 1));
+                        conDef.Add(new Joint(guid, 0, 0, element.NodeID, 1, 1));
                         //最后是面向GraphRelation添加关联关系的
                         m_ProcDef.GraphRelation.Add(guid, conDef);
                         break;
@@ -2214,26 +2214,26 @@ namespace Layer
             //point位置枚举
             int pointMod = -1;
             //找到起始位置对应的图元
-            foreach (Guid id0 in m_ProcDef.GraphElement.Keys)
+            foreach (Guid shapeID in m_ProcDef.GraphElement.Keys)
             {
-                Shape lbs0 = m_ProcDef.GraphElement[id0] as Shape;
-                if (lbs0 != null && switchGuid != id0)
+                Shape shape = m_ProcDef.GraphElement[shapeID] as Shape;
+                if (shape != null && switchGuid != shapeID)
                 {
                     //图元的方块区域
-                    Rectangle arr = lbs0.ShapeRectBounds;
+                    Rectangle rect = shape.ShapeRectBounds;
                     //判断位置方块是否包含某个特定的点
-                    if (arr.Contains(lbs.BeginPoint) && IsAdjust(lbs0, 1))
+                    if (rect.Contains(lbs.BeginPoint) && IsAdjust(shape, 1))
                     {
-                        pointMod = lbs0.NearConnectPoint(lbs.BeginPoint);
+                        pointMod = shape.NearConnectPoint(lbs.BeginPoint);
                         p1 = lbs.BeginPoint;
-                        p2 = lbs0.ConnectPoints[pointMod];
+                        p2 = shape.ConnectPoints[pointMod];
                         lbs.InCount = 1;
-                        lbs0.OutCount += 1;
-                        relation.Add(new Joint(guid, 0, 0, id0, 1, pointMod));
+                        shape.OutCount += 1;
+                        relation.Add(new Joint(guid, 0, 0, shapeID, 1, pointMod));
                         lbs.Offset(p1, p2, om);
                         if (isCreateCondition && switchGuid != Guid.Empty)
                         {
-                            Guid[] arrID = new Guid[] { id0 };
+                            Guid[] arrID = new Guid[] { shapeID };
                             OnCreateNextSteps(arrID, OpSource.MoveLine);
                         }
                         return true;
@@ -2254,20 +2254,20 @@ namespace Layer
                 inSwitchGuid = jn.ShapeID;
             }
             int endIndex = -1;
-            foreach (Guid id2 in m_ProcDef.GraphElement.Keys)
+            foreach (Guid shapeID in m_ProcDef.GraphElement.Keys)
             {
-                Shape lbs0 = m_ProcDef.GraphElement[id2] as Shape;
-                if (lbs0 != null && inSwitchGuid != id2)
+                Shape shape = m_ProcDef.GraphElement[shapeID] as Shape;
+                if (shape != null && inSwitchGuid != shapeID)
                 {
-                    Rectangle arr = lbs0.ShapeRectBounds;
-                    if (arr.Contains(lbs.EndPoint) && IsAdjust(lbs0, 0))
+                    Rectangle rect = shape.ShapeRectBounds;
+                    if (rect.Contains(lbs.EndPoint) && IsAdjust(shape, 0))
                     {
-                        endIndex = lbs0.NearConnectPoint(lbs.EndPoint);
+                        endIndex = shape.NearConnectPoint(lbs.EndPoint);
                         p1 = lbs.EndPoint;
-                        p2 = lbs0.ConnectPoints[endIndex];
+                        p2 = shape.ConnectPoints[endIndex];
                         lbs.OutCount = 1;
-                        lbs0.InCount = lbs0.InCount + 1;
-                        relation.Add(new Joint(guid, 1, 1, id2, 0, endIndex));
+                        shape.InCount = shape.InCount + 1;
+                        relation.Add(new Joint(guid, 1, 1, shapeID, 0, endIndex));
                         lbs.Offset(p1, p2, om);
                         if (isCreateCondition && inSwitchGuid != Guid.Empty)
                         {
@@ -2292,16 +2292,16 @@ namespace Layer
             int index = relation.FindIndex(guid, ConnectPoint.BeginPoint);
             bool result = false;
             int beginIndex = -1;
-            foreach (Guid id0 in m_ProcDef.GraphElement.Keys)
+            foreach (Guid shapeID in m_ProcDef.GraphElement.Keys)
             {
-                endGraphElement = m_ProcDef.GraphElement[id0] as Shape;
+                endGraphElement = m_ProcDef.GraphElement[shapeID] as Shape;
                 if (endGraphElement != null)
                 {
-                    Rectangle arr = endGraphElement.ShapeRectBounds;
-                    if (arr.Contains(lbs.BeginPoint) && (endGraphElement.NodeID != arrGuid[1]))
+                    Rectangle rect = endGraphElement.ShapeRectBounds;
+                    if (rect.Contains(lbs.BeginPoint) && (endGraphElement.NodeID != arrGuid[1]))
                     {
                         beginIndex = endGraphElement.NearConnectPoint(lbs.BeginPoint);
-                        if (id0 == arrGuid[0])
+                        if (shapeID == arrGuid[0])
                         {
                             p1 = lbs.BeginPoint;
                             p2 = endGraphElement.ConnectPoints[beginIndex];
@@ -2309,7 +2309,7 @@ namespace Layer
                             relation[index].ShapePoint = beginIndex;
                             return;
                         }
-                        if (IsAdjust(endGraphElement, 1) && CheckResponseRestriction(id0, arrGuid[1]))
+                        if (IsAdjust(endGraphElement, 1) && CheckResponseRestriction(shapeID, arrGuid[1]))
                         {
                             p1 = lbs.BeginPoint;
                             p2 = endGraphElement.ConnectPoints[beginIndex];
@@ -2360,16 +2360,16 @@ namespace Layer
             int index = relation.FindIndex(guid, ConnectPoint.EndPoint);
             bool result = false;
             int beginIndex = -1;
-            foreach (Guid id0 in m_ProcDef.GraphElement.Keys)
+            foreach (Guid shapeID in m_ProcDef.GraphElement.Keys)
             {
-                beginGraphElement = m_ProcDef.GraphElement[id0] as Shape;
+                beginGraphElement = m_ProcDef.GraphElement[shapeID] as Shape;
                 if (beginGraphElement != null)
                 {
-                    Rectangle arr = beginGraphElement.ShapeRectBounds;
-                    if (arr.Contains(lbs.EndPoint) && (beginGraphElement.NodeID != arrGuid[0]))
+                    Rectangle rect = beginGraphElement.ShapeRectBounds;
+                    if (rect.Contains(lbs.EndPoint) && (beginGraphElement.NodeID != arrGuid[0]))
                     {
                         beginIndex = beginGraphElement.NearConnectPoint(lbs.EndPoint);
-                        if (id0 == arrGuid[1])
+                        if (shapeID == arrGuid[1])
                         {
                             p1 = lbs.EndPoint;
                             p2 = beginGraphElement.ConnectPoints[beginIndex];
@@ -2377,7 +2377,7 @@ namespace Layer
                             relation[index].ShapePoint = beginIndex;
                             return;
                         }
-                        if (IsAdjust(beginGraphElement, 0) && CheckResponseRestriction(arrGuid[0], id0))
+                        if (IsAdjust(beginGraphElement, 0) && CheckResponseRestriction(arrGuid[0], shapeID))
                         {
                             p1 = lbs.EndPoint;
                             p2 = beginGraphElement.ConnectPoints[beginIndex];
