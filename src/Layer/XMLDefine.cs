@@ -135,8 +135,8 @@ namespace Layer
                 }
                 else
                 {
-                    object obj1 = PropertyInfo.GetValue(xmlObj, null);
-                    Child.InnerText = PropertyInfo.GetValue(xmlObj, null).GetType().GetProperty("Name").GetValue(obj1, null).ToString();
+                    object propertyValue = PropertyInfo.GetValue(xmlObj, null);
+                    Child.InnerText = PropertyInfo.GetValue(xmlObj, null).GetType().GetProperty("Name").GetValue(propertyValue, null).ToString();
                 }
             }
             // Type records the declared property type, not the runtime type of the value.
@@ -227,20 +227,20 @@ namespace Layer
         public void ChildValue_Get(string propertyName, object childObject)
         {
             System.Xml.XmlNode propertyChild = xmlDoc.CreateNode("element", propertyName, "");
-            System.Reflection.PropertyInfo childObjectName = childObject.GetType().GetProperty(propertyName);
-            TypeConverter converter = TypeDescriptor.GetConverter(childObjectName.PropertyType);
+            System.Reflection.PropertyInfo propertyInfo = childObject.GetType().GetProperty(propertyName);
+            TypeConverter converter = TypeDescriptor.GetConverter(propertyInfo.PropertyType);
 
             if (converter.CanConvertTo(typeof(string)))
             {
-                propertyChild.InnerText = converter.ConvertTo(childObjectName.GetValue(childObject, null), typeof(string)).ToString();
+                propertyChild.InnerText = converter.ConvertTo(propertyInfo.GetValue(childObject, null), typeof(string)).ToString();
             }
             else
             {
-                object obj1 = childObjectName.GetValue(childObject, null);
-                propertyChild.InnerText = childObjectName.GetValue(childObject, null).GetType().GetProperty("Name").GetValue(obj1, null).ToString();
+                object propertyValue = propertyInfo.GetValue(childObject, null);
+                propertyChild.InnerText = propertyInfo.GetValue(childObject, null).GetType().GetProperty("Name").GetValue(propertyValue, null).ToString();
             }
             System.Xml.XmlAttribute Attr1 = xmlDoc.CreateAttribute("Type");
-            Attr1.Value = childObjectName.PropertyType.FullName;
+            Attr1.Value = propertyInfo.PropertyType.FullName;
             propertyChild.Attributes.Append(Attr1);
 
             RootNode.AppendChild(propertyChild);
@@ -254,8 +254,8 @@ namespace Layer
         public void ChildValue_Get(string propertyName, string ViewName, object childObject)
         {
             System.Xml.XmlNode ChildProperty = xmlDoc.CreateNode("element", ViewName, "");
-            System.Reflection.PropertyInfo ChildObjectName = childObject.GetType().GetProperty(propertyName);
-            ChildProperty.InnerText = ChildObjectName.GetValue(childObject, null).ToString();
+            System.Reflection.PropertyInfo propertyInfo = childObject.GetType().GetProperty(propertyName);
+            ChildProperty.InnerText = propertyInfo.GetValue(childObject, null).ToString();
             RootNode.AppendChild(ChildProperty);
         }
 
@@ -311,15 +311,13 @@ namespace Layer
         {
             System.Reflection.PropertyInfo objName = obj.GetType().GetProperty("Name");
             if (objName == null) return string.Empty;
-            string retValue = string.Empty;
             // Looks only at Object elements directly under the root, matched by the Name
             // attribute. An object without a Name property yields an empty string.
             System.Xml.XmlNode xn = xmlDoc.SelectSingleNode("/Object/Object[@Name=" + XPathLiteral(objName.GetValue(obj, null).ToString()) + "]");
             if (xn == null) return string.Empty;
             string objValue = string.Empty;
             ObjectValue(xn, ref objValue);
-            retValue += objValue;
-            return retValue;
+            return objValue;
         }
 
         /// <summary>
@@ -331,8 +329,7 @@ namespace Layer
         {
             System.Reflection.PropertyInfo objName = obj.GetType().GetProperty("Name");
             if (objName == null) return null;
-            System.Xml.XmlNode xn = xmlDoc.SelectSingleNode("/Object/Object[@Name=" + XPathLiteral(objName.GetValue(obj, null).ToString()) + "]");
-            return xn;
+            return xmlDoc.SelectSingleNode("/Object/Object[@Name=" + XPathLiteral(objName.GetValue(obj, null).ToString()) + "]");
         }
 
         private static string XPathLiteral(string value)
