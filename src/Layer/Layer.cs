@@ -128,7 +128,7 @@ namespace Layer
             pd.WorkFlowSaving += new WorkFlowDefinition.ProcessDefinition.WorkFlowSavingEventHandler(pd_WorkFlowSaving);
             pd.WorkFlowOpened += new WorkFlowDefinition.ProcessDefinition.WorkFlowOpenedEventHandler(pd_WorkFlowOpened);
             pd.CreateNextFromVisio += new WorkFlowDefinition.ProcessDefinition.CreateNextFromVisioEventHandle(pd_CreateNextFromVisio);
-            pd.onCurPosChange += new WorkFlowDefinition.ProcessDefinition.CurPosHandle(dc_onCurPosChange);
+            pd.onCurPosChange += new WorkFlowDefinition.ProcessDefinition.CurPosHandle(pd_onCurPosChange);
 
             wfm = new WorkFlowManager(new WorkFlowManager.PointToRulerHandler(m_DrawCanvas.PointToRuler));
             wfm.ProcDef = pd;
@@ -1193,7 +1193,7 @@ namespace Layer
             }
         }
 
-        void dc_onCurPosChange(int cur)
+        void pd_onCurPosChange(int cur)
         {
             this.m_pbVisio.Value = cur;
         }
@@ -1498,10 +1498,6 @@ namespace Layer
                 int vV = 0;
                 hV = this.panel2.HorizontalScroll.Value;
                 vV = this.panel2.VerticalScroll.Value;
-
-                Point pt = mea.Location;
-                int x0 = pt.X;
-                int x1 = this.panel2.HorizontalScroll.Value;
 
                 // 根据鼠标移动的情况进行移动
                 if (mea.Location.Y < this.panel2.VerticalScroll.Value)   // 向上移动超出界限
@@ -2726,9 +2722,7 @@ namespace Layer
             {
                 // The single-shape path passes the grip location and both screen points so the
                 // library can move one line end or a shape plus its attached lines.
-                object[] shapINFO;
-                shapINFO = new Object[] { m_CL, m_SrcPoint, m_DstPoint };
-                wfm.MoveSingleShape(ref m_TmpShapeTable, m_MultiSelShapeList[0], key, shapINFO, isSetLoc);
+                wfm.MoveSingleShape(ref m_TmpShapeTable, m_MultiSelShapeList[0], key, new Object[] { m_CL, m_SrcPoint, m_DstPoint }, isSetLoc);
             }
             else
             {

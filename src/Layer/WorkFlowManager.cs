@@ -934,7 +934,7 @@ namespace Layer
                     {
                         return;
                     }
-                    AdjustLineCoordinate(adShapeTable[guid] as Line ,guid,
+                    AdjustLineCoordinate(lbs ,guid,
                     (CursorLocation)paramers[0],true, key);
                 }
             }
@@ -1146,8 +1146,7 @@ namespace Layer
         {
             string strRule = this.GetNameRule(ss);//获取节点名字
             string strIndex = this.GetNextIndex(ss, strRule).ToString();//获取节点的序列号
-            string strReturn = strRule + strIndex;
-            return strReturn;
+            return strRule + strIndex;
         }
         /// <summary>
         /// 创建节点
@@ -1307,7 +1306,7 @@ namespace Layer
             Shape bs = LoadState(nType, x, y, sz.Width, sz.Height);
             bs.Name = GenerateNodeName(ShapeStyle.State);
             bs.Stepstyle = ShapeStyle.State;
-            bs.Text = m_ProcDef.WfConfig.NodeConfig[nType, 3]; ;
+            bs.Text = m_ProcDef.WfConfig.NodeConfig[nType, 3];
             bs.DrawStyle = nType;
             AddShape(bs);
             CreateNode(bs);
