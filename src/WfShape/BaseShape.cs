@@ -226,8 +226,7 @@ namespace WfShape
         {
             get
             {
-                List<PointF> pl = new List<PointF>();
-                return pl;
+                return new List<PointF>();
             }
         }
 
@@ -281,9 +280,9 @@ namespace WfShape
 
         #region 方法
 
-        public virtual void AddLine(PointF p, PointF pp)    //添加直线
+        public virtual void AddLine(PointF bp, PointF ep)    //添加直线
         {
-            Graph shapeLine = new Graph(BaseShapeType.Line, p, pp);
+            Graph shapeLine = new Graph(BaseShapeType.Line, bp, ep);
             this.shapeList.Add(shapeLine);
         }
 
@@ -293,9 +292,9 @@ namespace WfShape
             this.shapeList.Add(shapeArc);
         }
 
-        public virtual void AddBezier(PointF p, PointF pp, PointF ppp, PointF pppp)
+        public virtual void AddBezier(PointF point1, PointF point2, PointF point3, PointF point4)
         {
-            Graph shapeBezier = new Graph(BaseShapeType.Bezier, p, pp, ppp, pppp);
+            Graph shapeBezier = new Graph(BaseShapeType.Bezier, point1, point2, point3, point4);
 
             this.shapeList.Add(shapeBezier);
         }
@@ -374,8 +373,7 @@ namespace WfShape
 
             for (int i = 0; i < this.shapeList.Count; i++)
             {
-                Graph graph = this.shapeList[i];
-                switch (graph.ShapeType)
+                switch (this.shapeList[i].ShapeType)
                 {
                     case BaseShapeType.Line:
                         gp.AddLine(this.shapeList[i].P1, this.shapeList[i].P2);

@@ -188,7 +188,6 @@ namespace WfShape
         /// <returns></returns>
         public override CursorLocation GetPointLocation(PointF Pt)
         {
-            CursorLocation cursor = CursorLocation.None;
             for (int i = 0; i < LinePoints.Count; i++)
             {
                 // Handles are hit-tested with a 4 by 4 box centred on each vertex, which is
@@ -210,7 +209,7 @@ namespace WfShape
                 return CursorLocation.LineOther;
             }
 
-            return cursor;
+            return CursorLocation.None;
         }
 
         /// <summary>
@@ -290,14 +289,12 @@ namespace WfShape
         /// <returns></returns>
         private int GetIndexOfPoint(PointF pt, int pfType)
         {
-            int rtni = -1;
             switch (pfType)
             {
                 case 0:
                     for (int i = 0; i < LinePoints.Count; i++)
                     {
-                        RectangleF rc = CreateRectangleF(LinePoints[i], 4f, 4f);
-                        if (rc.Contains(pt))
+                        if (CreateRectangleF(LinePoints[i], 4f, 4f).Contains(pt))
                         {
                             return i;
                         }
@@ -306,15 +303,14 @@ namespace WfShape
                 case 1:
                     for (int i = 0; i < MidPoints.Count; i++)
                     {
-                        RectangleF rc = CreateRectangleF(MidPoints[i], 4f, 4f);
-                        if (rc.Contains(pt))
+                        if (CreateRectangleF(MidPoints[i], 4f, 4f).Contains(pt))
                         {
                             return i;
                         }
                     }
                     break;
             }
-            return rtni;
+            return -1;
         }
 
         private void RecreateLinePoints()
@@ -336,7 +332,6 @@ namespace WfShape
                 float x, y;
                 PointF pt = LinePoints[i];
                 x = (pt.X + LinePoints[i + 1].X) / 2;
-                pt = LinePoints[i];
                 y = (pt.Y + LinePoints[i + 1].Y) / 2;
                 MidPoints.Add(new PointF(x, y));
             }
@@ -345,13 +340,13 @@ namespace WfShape
         /// 创建方形区域函数
         /// </summary>
         /// <param name="cp">中心点</param>
-        /// <param name="x">宽</param>
-        /// <param name="y">高</param>
+        /// <param name="width">宽</param>
+        /// <param name="height">高</param>
         /// <returns>RectangleF</returns>
-        private RectangleF CreateRectangleF(PointF cp, float x, float y)
+        private RectangleF CreateRectangleF(PointF cp, float width, float height)
         {
-            PointF pt = new PointF(cp.X - x / 2, cp.Y - y / 2);
-            return new RectangleF(pt, new SizeF(x, y));
+            PointF pt = new PointF(cp.X - width / 2, cp.Y - height / 2);
+            return new RectangleF(pt, new SizeF(width, height));
         }
 
         /// <summary>
@@ -361,7 +356,7 @@ namespace WfShape
         /// <param name="dpf"></param>
         private void FixedLineOffset(PointF spf, PointF dpf)
         {
-            int oList = -1;
+            int segmentIndex = -1;
             for (int i = 0; i < shapeList.Count; i++)
             {
                 float d = DistPtoL(spf, shapeList[i].P1, shapeList[i].P2);
@@ -370,19 +365,18 @@ namespace WfShape
                 if (d < 2)
                 {
                     //在线上
-                    oList = i;
+                    segmentIndex = i;
                     break;
                 }
             }
-            if (oList != -1)
+            if (segmentIndex != -1)
             {
-                Graph g = shapeList[oList];
-                PointF pf1 = g.P1, pf2 = shapeList[oList].P2;
+                PointF pf1 = shapeList[segmentIndex].P1, pf2 = shapeList[segmentIndex].P2;
                 // Splits the hit segment at dpf: the original entry becomes dpf to its end, and
                 // the inserted entry before it runs from its start to dpf, so the order of the
                 // segments along the line stays the same.
-                shapeList[oList] = new Graph(BaseShapeType.Line, dpf, pf2);
-                shapeList.Insert(oList, new Graph(BaseShapeType.Line, pf1, dpf));
+                shapeList[segmentIndex] = new Graph(BaseShapeType.Line, dpf, pf2);
+                shapeList.Insert(segmentIndex, new Graph(BaseShapeType.Line, pf1, dpf));
                 CoalitionLine();
             }
         }
@@ -439,10 +433,10 @@ namespace WfShape
         /// <param name="dpf"></param>
         private void PartLineOffset(PointF spf, PointF dpf)
         {
-            int oPII = GetIndexOfPoint(spf, 0);
-            if (oPII != -1)
+            int pointIndex = GetIndexOfPoint(spf, 0);
+            if (pointIndex != -1)
             {
-                MultiLineOffset(spf, dpf, oPII);
+                MultiLineOffset(spf, dpf, pointIndex);
             }
         }
         /// <summary>
@@ -473,31 +467,30 @@ namespace WfShape
             bool isSameP = false;
             PointF pt1, pt2;
 
-            int oPII = GetIndexOfPoint(spf, 0);
-            if (oPII == -1)
+            int pointIndex = GetIndexOfPoint(spf, 0);
+            if (pointIndex == -1)
             {
                 return;
             }
             // Looks up the vertex by the hit index so that the exact stored coordinates are
             // compared below, not the cursor position spf.
-            PointF chgeP = LinePoints[oPII];
+            PointF vertex = LinePoints[pointIndex];
 
             for (int i = 0; i < shapeList.Count; i++)
             {
-                Graph gp = shapeList[i];
-                if (BaseShapeType.Line == gp.ShapeType)
+                if (BaseShapeType.Line == shapeList[i].ShapeType)
                 {
                     pt1 = shapeList[i].P1;
                     pt2 = shapeList[i].P2;
                     isSameP = false;
                     // Matching is by exact coordinate equality with the stored vertex, so every
                     // segment that shares that vertex, whether as start or end, moves with it.
-                    if (pt1.Equals(chgeP))
+                    if (pt1.Equals(vertex))
                     {
                         isSameP = true;
                         pt1 = dpf;
                     }
-                    if (pt2.Equals(chgeP))
+                    if (pt2.Equals(vertex))
                     {
                         isSameP = true;
                         pt2 = dpf;
@@ -514,7 +507,6 @@ namespace WfShape
         {
             //k[0]系数,k[1]截距;
             float[] k = new float[2];
-            float kb;
             k[0] = 0; k[1] = 0;
             if (pB.X != pE.X)
             {
@@ -525,15 +517,14 @@ namespace WfShape
                 //直线与横轴垂直！
                 k[0] = 10000;
             }
-            kb = (pB.Y - k[0] * pB.X);
-            k[1] = kb;
+            k[1] = pB.Y - k[0] * pB.X;
             return k;
         }
 
         private float DistPtoL(PointF Pos, PointF PB, PointF PE)
         {
             float vc, hc;
-            float x = Pos.X, y = Pos.Y, d = 0;
+            float x = Pos.X, y = Pos.Y;
             float[] k = LineKX(PB, PE);
             // A point outside the segment's box, widened by 2 units, is not on the segment.
             if (!RectangleF.FromLTRB(Math.Min(PB.X, PE.X) - 2, Math.Min(PB.Y, PE.Y) - 2, Math.Max(PB.X, PE.X) + 2, Math.Max(PB.Y, PE.Y) + 2).Contains(Pos))
@@ -556,12 +547,11 @@ namespace WfShape
                 {
                     // Takes the smaller of the horizontal and vertical gaps to the line through PB
                     // and PE rather than the perpendicular distance. For example, the point (5, 7)
-                    // and the line y = x give gaps of 2 and 2, so d is 2.
+                    // and the line y = x give gaps of 2 and 2, so the distance is 2.
                     vc = Math.Abs(x - ((y - k[1]) / k[0]));
                     hc = Math.Abs(y - (k[0] * x + k[1]));
                 }
-            d = Math.Min(vc, hc);
-            return d;
+            return Math.Min(vc, hc);
         }
 
         /// <summary>
@@ -578,28 +568,24 @@ namespace WfShape
                 PointF pf2 = shapeList[i - 1].P2;
                 PointF pf3 = shapeList[i].P1;
                 PointF pf4 = shapeList[i].P2;
-                float[] k1 = LineKX(pf1, pf2);
-                float[] k2 = LineKX(pf3, pf4);
                 // Converts each segment's direction from radians to degrees, so near-vertical
                 // segments running the same way merge whatever the sign of their slopes, and a
                 // segment doubling back on its neighbour (180 degrees apart) keeps its bend.
                 float ag1 = (float)(Math.Atan2(pf2.Y - pf1.Y, pf2.X - pf1.X) * 57.29577951308232);
                 float ag2 = (float)(Math.Atan2(pf4.Y - pf3.Y, pf4.X - pf3.X) * 57.29577951308232);
-                float ag3 = Math.Abs(ag1 - ag2);
-                if (ag3 > 180)
-                    ag3 = 360 - ag3;
+                float agDiff = Math.Abs(ag1 - ag2);
+                if (agDiff > 180)
+                    agDiff = 360 - agDiff;
                 // Adjacent segments whose directions differ by less than 10 degrees are replaced
                 // by one segment from the first one's start to the second one's end, dropping the
                 // shared bend point.
-                if (ag3 < 10)
+                if (agDiff < 10)
                 {
-                    PointF pft1 = pf1;
-                    PointF pft2 = pf4;
                     // Removes index i before i - 1 so that the second removal still hits the
                     // intended entry.
                     shapeList.RemoveAt(i);
                     shapeList.RemoveAt(i - 1);
-                    shapeList.Insert(i - 1, new Graph(BaseShapeType.Line, pft1, pft2));
+                    shapeList.Insert(i - 1, new Graph(BaseShapeType.Line, pf1, pf4));
                 }
             }
             RecreateLinePoints();

@@ -19,22 +19,22 @@ namespace WfShape
 		/// <summary>
 		/// Copies through the properties, so the new value carries every field of the source.
 		/// </summary>
-		public Graph(Graph GH)
+		public Graph(Graph source)
 		{
-			this.shapeType = GH.ShapeType;
-			this.p1 = GH.P1; this.p2 = GH.P2;
-			this.p3 = GH.P3; this.p4 = GH.P4;
-			this.BAngle = GH.BeginAngle;
-			this.EAngle = GH.EndAngle;
-			this.rect = GH.Rang;
+			this.shapeType = source.ShapeType;
+			this.p1 = source.P1; this.p2 = source.P2;
+			this.p3 = source.P3; this.p4 = source.P4;
+			this.BAngle = source.BeginAngle;
+			this.EAngle = source.EndAngle;
+			this.rect = source.Rang;
 		}
 		/// <summary>
 		/// Rectangle-only primitive; points and angles are left at zero.
 		/// </summary>
-		public Graph(BaseShapeType I, RectangleF R)
+		public Graph(BaseShapeType type, RectangleF bounds)
 		{
-			shapeType = I;
-			rect = R;
+			shapeType = type;
+			rect = bounds;
 			p1 = new PointF();
 			p2 = new PointF ();
 			p3 = new PointF ();
@@ -42,10 +42,10 @@ namespace WfShape
 			BAngle = 0;
 			EAngle = 0;
 		}
-		public Graph(BaseShapeType I, PointF p,PointF pp)
+		public Graph(BaseShapeType type, PointF point1,PointF point2)
 		{
-			this.shapeType = I;
-			p1 = p;		p2 = pp;
+			this.shapeType = type;
+			p1 = point1;		p2 = point2;
 			p3 = new PointF();	p4 = new PointF();
 			BAngle = 0;
 			EAngle = 0;
@@ -54,23 +54,23 @@ namespace WfShape
 		/// <summary>
 		/// Rectangle plus begin and end angles, as an arc needs; points stay empty.
 		/// </summary>
-		public Graph(BaseShapeType I, RectangleF R,float B,float E)
+		public Graph(BaseShapeType type, RectangleF bounds,float beginAngle,float endAngle)
 		{
-			shapeType = I;
-			rect = R;
-			BAngle = B;
-			EAngle = E;
+			shapeType = type;
+			rect = bounds;
+			BAngle = beginAngle;
+			EAngle = endAngle;
 			p1 = new PointF();	p2 = new PointF ();
 			p3 = new PointF ();	p4 = new PointF ();
 		}
 		/// <summary>
 		/// Four-point form, as a Bezier needs; rectangle and angles stay empty.
 		/// </summary>
-		public Graph(BaseShapeType I, PointF p,PointF pp,PointF ppp,PointF pppp)
+		public Graph(BaseShapeType type, PointF point1,PointF point2,PointF point3,PointF point4)
 		{
-			shapeType = I;
-			p1 = p;		p2 = pp;
-			p3 = ppp;		p4 = pppp;
+			shapeType = type;
+			p1 = point1;		p2 = point2;
+			p3 = point3;		p4 = point4;
 			BAngle = 0;
 			EAngle = 0;
 			rect = new RectangleF();
@@ -190,13 +190,11 @@ namespace WfShape
 			// Rebuilds gp from the primitive list before anything reads its bounds below.
 			DrawGraphPath();  
 			}
-			Point nP; 
 			if(m_Picture!=null)
 			{
 				// Picture is inset by a quarter of the height from the left and top, e.g. height
 				// 40 puts it 10 units in.
-				nP = new Point(LeftD+this.Height/4 ,TopD+this.Height/4);
-				G.DrawImage(m_Picture,nP);
+				G.DrawImage(m_Picture,new Point(LeftD+this.Height/4 ,TopD+this.Height/4));
 			}
 			// Delete mode paints white over the bounds instead of the caption, and the outline is
 			// then drawn on top.
@@ -317,7 +315,7 @@ namespace WfShape
 		}
 		private void OffsetShape(int dx,int dy)
 		{
-			RectangleF R1;
+			RectangleF rc;
 			for(int i=0;i < shapeList.Count; i++)
 			{
 				Graph newG = shapeList[i];
@@ -333,9 +331,9 @@ namespace WfShape
 					newG.P4 = PointF.Add(newG.P4,new SizeF(dx,dy));
 				if(!newG.Rang.IsEmpty)
 				{
-					R1 = newG.Rang;
-					R1.Offset(dx,dy);
-					newG.Rang = R1;
+					rc = newG.Rang;
+					rc.Offset(dx,dy);
+					newG.Rang = rc;
 				}
 					// Graph is a struct, so the moved copy has to be written back into the list.
 					shapeList[i] = newG;
